@@ -29,7 +29,7 @@ public class App
 		if (Application.systemLanguage == SystemLanguage.Chinese ||
 			Application.systemLanguage == SystemLanguage.ChineseSimplified)
 		{
-			LanguageServer.SetLanguage(LanguageEnglish.Instance());
+			LanguageServer.SetLanguage(LanguageChinese.Instance());
 		}
 		else
 		{

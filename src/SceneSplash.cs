@@ -8,11 +8,10 @@ public class SceneSplash : MonoBehaviour
 
     private void Awake()
     {
-        // Both branches pick English, so the system language does not change the outcome.
         if (Application.systemLanguage == SystemLanguage.Chinese ||
             Application.systemLanguage == SystemLanguage.ChineseSimplified)
         {
-            LanguageServer.SetLanguage(LanguageEnglish.Instance());
+            LanguageServer.SetLanguage(LanguageChinese.Instance());
         }
         else
         {
