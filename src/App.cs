@@ -110,8 +110,8 @@ public class App
 			else
 			{
 				//如果和当前不一样
-				if (mHistoryTextureBefore[count - 1].width != texture.width ||
-					mHistoryTextureBefore[count - 1].height != texture.height)
+				if (mHistoryTextureBefore[mHistoryTextureBeforeIndex].width != texture.width ||
+					mHistoryTextureBefore[mHistoryTextureBeforeIndex].height != texture.height)
 				{
 					// A new size goes right after the current index. Whatever followed it is
 					// trimmed below, in the same way a new edit drops the redo steps.

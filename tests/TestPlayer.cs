@@ -44,6 +44,32 @@ public class TestPlayer
         return p;
     }
 
+    /// <summary>Starts at SceneHome and opens a picture of w x h from the gallery: SceneMain shows it.</summary>
+    public static TestPlayer Open(int w, int h, Func<int, int, Color> colour)
+    {
+        TestPlayer p = AtHome();
+        p.Do("pick " + p.Picture("photo.png", w, h, colour), "tap Window/ButtonOpen", "frames 2");
+        Assert.Equal("SceneMain", p.Scene);
+        return p;
+    }
+
+    /// <summary>Four quadrants: red bottom-left, green bottom-right, blue top-left, white top-right.</summary>
+    public static Color Quadrants(int x, int y, int w, int h)
+    {
+        if (y < h / 2) return x < w / 2 ? Color.red : Color.green;
+        return x < w / 2 ? Color.blue : Color.white;
+    }
+
+    /// <summary>What a tool's Ok does: the result goes into the history and SceneMain opens again.</summary>
+    public void Edit(Texture2D result)
+    {
+        App.AddHistory(result);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("SceneMain");
+        Do("frames 1");
+    }
+
+    public static global::App App { get { return global::App.Instance(); } }
+
     /// <summary>Writes a PNG whose pixel (x, y), row 0 at the bottom, is colour(x, y).</summary>
     public string Picture(string name, int w, int h, Func<int, int, Color> colour)
     {
