@@ -324,13 +324,13 @@ namespace UnityEngine
             for (int i = 0; i < vertices.Length; i++)
             {
                 Vector4 clip = mat.shader.Vertex(mat, matrix.MultiplyPoint(vertices[i]));
-                screen[i] = new Vector2((clip.x / clip.w + 1) * 0.5f * w, (clip.y / clip.w + 1) * 0.5f * h);
+                screen[i] = new Vector2(Snap((clip.x / clip.w + 1) * 0.5f * w), Snap((clip.y / clip.w + 1) * 0.5f * h));
             }
             for (int t = 0; t + 2 < tris.Length; t += 3)
             {
                 int i0 = tris[t], i1 = tris[t + 1], i2 = tris[t + 2];
                 Vector2 a = screen[i0], b = screen[i1], c = screen[i2];
-                float area = Edge(a, b, c);
+                double area = Edge(a, b, c);
                 if (area == 0) continue;
                 int minX = Math.Max(0, (int)Math.Floor(Math.Min(a.x, Math.Min(b.x, c.x)))), maxX = Math.Min(w - 1, (int)Math.Ceiling(Math.Max(a.x, Math.Max(b.x, c.x))));
                 int minY = Math.Max(0, (int)Math.Floor(Math.Min(a.y, Math.Min(b.y, c.y)))), maxY = Math.Min(h - 1, (int)Math.Ceiling(Math.Max(a.y, Math.Max(b.y, c.y))));
@@ -338,18 +338,22 @@ namespace UnityEngine
                     for (int x = minX; x <= maxX; x++)
                     {
                         Vector2 p = new Vector2(x + 0.5f, y + 0.5f);
-                        float w0 = Edge(b, c, p) / area, w1 = Edge(c, a, p) / area, w2 = Edge(a, b, p) / area;
+                        double w0 = Edge(b, c, p) / area, w1 = Edge(c, a, p) / area, w2 = Edge(a, b, p) / area;
                         if (!Inside(w0, b, c, area) || !Inside(w1, c, a, area) || !Inside(w2, a, b, area)) continue;
-                        Vector2 uv = uvs[i0] * w0 + uvs[i1] * w1 + uvs[i2] * w2;
+                        Vector2 uv = uvs[i0] * (float)w0 + uvs[i1] * (float)w1 + uvs[i2] * (float)w2;
                         target.Store(x + y * w, mat.shader.Fragment(mat, pass, uv));
                     }
             }
         }
 
-        private static float Edge(Vector2 a, Vector2 b, Vector2 p) { return (b.x - a.x) * (p.y - a.y) - (b.y - a.y) * (p.x - a.x); }
+        /// <summary>To 1/256 of a pixel, as a GPU's fixed-point rasteriser, so that Edge below is exact.</summary>
+        private static float Snap(float v) { return (float)Math.Round(v * 256.0) / 256; }
+
+        /// <summary>Exact for snapped points, so two triangles sharing an edge leave no pixel out.</summary>
+        private static double Edge(Vector2 a, Vector2 b, Vector2 p) { return (double)(b.x - a.x) * (p.y - a.y) - (double)(b.y - a.y) * (p.x - a.x); }
 
         /// <summary>A pixel centre on an edge belongs to one of the two triangles that share it (a top-left rule).</summary>
-        private static bool Inside(float weight, Vector2 from, Vector2 to, float area)
+        private static bool Inside(double weight, Vector2 from, Vector2 to, double area)
         {
             if (weight > 0) return true;
             if (weight < 0) return false;
