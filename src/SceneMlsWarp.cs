@@ -179,23 +179,22 @@ public class SceneMLSWarp : MonoBehaviour {
     }
 
     public void OnButtonResetPressed() {
-        // Reset, Undo and Redo replace the list object itself, so no other list may keep an alias
-        // to the old mControlPointsAfter.
-        this.mControlPointsAfter = this.mHistoryList.Reset();
+        // Reset, Undo and Redo take a copy of the stored list, so a drag cannot change the history.
+        this.mControlPointsAfter = new List<Vector2>(this.mHistoryList.Reset());
         this.UpdateVerticesAndDisplay();
         this.UpdateButtonStates();
         this.mUIGraphic.SetVerticesDirty();
     }
 
     public void OnButtonUndoPressed() {
-        this.mControlPointsAfter = this.mHistoryList.Undo();
+        this.mControlPointsAfter = new List<Vector2>(this.mHistoryList.Undo());
         this.UpdateVerticesAndDisplay();
         this.UpdateButtonStates();
         this.mUIGraphic.SetVerticesDirty();
     }
     
     public void OnButtonRedoPressed() {
-        this.mControlPointsAfter = this.mHistoryList.Redo();
+        this.mControlPointsAfter = new List<Vector2>(this.mHistoryList.Redo());
         this.UpdateVerticesAndDisplay();
         this.UpdateButtonStates();
         this.mUIGraphic.SetVerticesDirty();
