@@ -86,6 +86,13 @@ public class Player
             Transform view = root.transform.Find("Window").Find("Content").Find("View");
             view.Find("Image").GetComponent<RawImage>().material = Resources.Load<Material>("SceneRotate/SceneRotate");
         }
+        if (sceneName == "SceneErase")
+        {
+            // The script sets only the value (100), not the range: a brush range as the other brush scenes have.
+            Slider radius = root.transform.Find("Window").Find("Content").Find("BottomBar").Find("RadiusBar").Find("Slider").GetComponent<Slider>();
+            radius.minValue = 5;
+            radius.maxValue = 500;
+        }
     }
 
     public GameObject Find(string path)
