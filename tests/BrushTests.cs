@@ -16,11 +16,7 @@ public class BrushTests
     /// <summary>The screen point over the centre of image pixel (x, y) in a tool scene's view.</summary>
     private static string At(TestPlayer p, float x, float y)
     {
-        RectTransform view = p.Player.Find(View).GetComponent<RectTransform>();
-        RectTransform image = p.Player.Find(View + "/Image").GetComponent<RectTransform>();
-        float s = image.localScale.x;
-        Vector2 at = view.offsetMin + image.anchoredPosition + new Vector2(x + 0.5f, y + 0.5f) * s;
-        return at.x.ToString(CultureInfo.InvariantCulture) + "," + at.y.ToString(CultureInfo.InvariantCulture);
+        return p.At(x + 0.5f, y + 0.5f);
     }
 
     private static string Drag(TestPlayer p, float x0, float y0, float x1, float y1)

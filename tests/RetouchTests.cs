@@ -33,43 +33,25 @@ public class RetouchTests
             .Do("send OnMenuDialogButtonItemPressed 11", "tap Window/Content/TopBar/ButtonRegionEdit", "frames 1", "tap Window/Content/TopBar/ButtonNew");
         Assert.Equal("SceneCurveEdit", p.Scene);
         foreach (Vector2 node in new[] { new Vector2(20, 20), new Vector2(50, 20), new Vector2(50, 50), new Vector2(20, 50), new Vector2(20, 20) })
-            p.Do("tap Window/Content/View " + Text(At(p, node)));
+            p.Do("tap Window/Content/View " + TestPlayer.Text(p.ScreenAt(node)));
         p.Do("tap Window/Content/TopBar/ButtonOk", "frames 1");
         Assert.Equal("SceneRegionClone", p.Scene);
-        p.Do("tap Window/Content/View " + Text(At(p, new Vector2(20, 20))), "tap Window/Content/TopBar/ButtonClone");
+        p.Do("tap Window/Content/View " + TestPlayer.Text(p.ScreenAt(new Vector2(20, 20))), "tap Window/Content/TopBar/ButtonClone");
         WaitForTheWorker(p, "Precessing, waiting...", true);
         return p;
-    }
-
-    /// <summary>The screen point of image pixel position (x, y) in the top scene's view.</summary>
-    private static Vector2 At(TestPlayer p, Vector2 pixel)
-    {
-        RectTransform view = (RectTransform)p.Player.Find("Window/Content/View").transform;
-        RectTransform image = (RectTransform)p.Player.Find("Window/Content/View/Image").transform;
-        return view.offsetMin + image.anchoredPosition + pixel * image.localScale.x;
-    }
-
-    private static string At(TestPlayer p, float x, float y)
-    {
-        return Text(At(p, new Vector2(x, y)));
-    }
-
-    private static string Text(Vector2 v)
-    {
-        return v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>The screen point a little up and right of a clone handle's corner, inside the handle.</summary>
     private static Vector2 Handle(TestPlayer p, string name)
     {
         RectTransform handle = (RectTransform)p.Player.Find("Window/Content/View/Image/" + name).transform;
-        return At(p, handle.anchoredPosition) + new Vector2(4, 4);
+        return p.ScreenAt(handle.anchoredPosition) + new Vector2(4, 4);
     }
 
     /// <summary>A finger pressed at press, dragging from begin (past the drag threshold) to end.</summary>
     private static void Gesture(TestPlayer p, Vector2 press, Vector2 begin, Vector2 end)
     {
-        p.Do("down Window/Content/View " + Text(press), "move " + Text(begin), "move " + Text(end), "up");
+        p.Do("down Window/Content/View " + TestPlayer.Text(press), "move " + TestPlayer.Text(begin), "move " + TestPlayer.Text(end), "up");
     }
 
     /// <summary>Frames until the progress dialog, opened with this title and kind, has closed again.</summary>
@@ -94,8 +76,8 @@ public class RetouchTests
     {
         TestPlayer p = OpenStripes().Do("send OnMenuDialogButtonItemPressed 12",
             "slide Window/Content/BottomBar/RadiusBar/Slider 8", "slide Window/Content/BottomBar/FeatherBar/Slider 1");
-        p.Do("drag Window/Content/View " + At(p, 10, 8) + " " + At(p, 10, 32),
-            "tap Window/Content/TopBar/ButtonRemoveArea", "tap Window/Content/View " + At(p, 10, 32),
+        p.Do("drag Window/Content/View " + p.At(10, 8) + " " + p.At(10, 32),
+            "tap Window/Content/TopBar/ButtonRemoveArea", "tap Window/Content/View " + p.At(10, 32),
             "tap Window/Content/TopBar/ButtonDermabrasion", "tap Window/Content/TopBar/ButtonRun");
         WaitForTheWorker(p, "Processing, waiting...", true);
 
@@ -116,7 +98,7 @@ public class RetouchTests
     {
         TestPlayer p = OpenStripes().Do("send OnMenuDialogButtonItemPressed 12", "slide Window/Content/BottomBar/RadiusBar/Slider 40",
             "slide Window/Content/BottomBar/FeatherBar/Slider 1");
-        p.Do("tap Window/Content/View " + At(p, 20, 20), "tap Window/Content/TopBar/ButtonWhitening",
+        p.Do("tap Window/Content/View " + p.At(20, 20), "tap Window/Content/TopBar/ButtonWhitening",
             "slide Window/Content/BottomBar/WhiteningBar/Slider 2", "tap Window/Content/TopBar/ButtonRun");
         WaitForTheWorker(p, "Processing, waiting...", true);
         TestPlayer.Near(Whitened(Light, 2), p.Shot().GetPixel(4, 4), 0.01f);
@@ -140,7 +122,7 @@ public class RetouchTests
     {
         TestPlayer p = TestPlayer.Open(40, 40, (x, y) => Light).Do("send OnMenuDialogButtonItemPressed 12",
             "slide Window/Content/BottomBar/RadiusBar/Slider 20", "slide Window/Content/BottomBar/FeatherBar/Slider 10");
-        p.Do("tap Window/Content/View " + At(p, 20, 20), "tap Window/Content/TopBar/ButtonWhitening",
+        p.Do("tap Window/Content/View " + p.At(20, 20), "tap Window/Content/TopBar/ButtonWhitening",
             "slide Window/Content/BottomBar/WhiteningBar/Slider 10", "tap Window/Content/TopBar/ButtonRun");
         WaitForTheWorker(p, "Processing, waiting...", true);
         Texture2D shot = p.Shot();
@@ -155,9 +137,9 @@ public class RetouchTests
     public void RemoveAcneFillsEachTappedBlemishFromTheSkinAroundItOneUndoStepEach()
     {
         TestPlayer p = OpenBlemishes().Do("send OnMenuDialogButtonItemPressed 13", "slide Window/Content/BottomBar/RadiusBar/Slider 5");
-        p.Do("tap Window/Content/View " + At(p, 12.5f, 12.5f));
+        p.Do("tap Window/Content/View " + p.At(12.5f, 12.5f));
         WaitForTheWorker(p, "Processing...", false);
-        p.Do("tap Window/Content/View " + At(p, 28.5f, 28.5f));
+        p.Do("tap Window/Content/View " + p.At(28.5f, 28.5f));
         WaitForTheWorker(p, "Processing...", false);
         TestPlayer.Near(Skin, p.Shot().GetPixel(12, 12), 0.03f);
         TestPlayer.Near(Skin, p.Shot().GetPixel(28, 28), 0.03f);
@@ -176,7 +158,7 @@ public class RetouchTests
     public void RemoveAcneResetAndCloseLeaveThePhotoAsItWas()
     {
         TestPlayer p = OpenBlemishes().Do("send OnMenuDialogButtonItemPressed 13");
-        p.Do("tap Window/Content/View " + At(p, 12.5f, 12.5f));
+        p.Do("tap Window/Content/View " + p.At(12.5f, 12.5f));
         WaitForTheWorker(p, "Processing...", false);
         p.Do("tap Window/Content/TopBar/ButtonReset");
         TestPlayer.Near(Spot, p.Shot().GetPixel(12, 12));
@@ -191,8 +173,8 @@ public class RetouchTests
     {
         TestPlayer p = OpenCutSquare();
         TestPlayer.Near(Color.green, p.Shot().GetPixel(30, 30));
-        Vector2 begin = At(p, new Vector2(35, 35));
-        Gesture(p, begin - new Vector2(12, 0), begin, At(p, new Vector2(65, 35)));
+        Vector2 begin = p.ScreenAt(new Vector2(35, 35));
+        Gesture(p, begin - new Vector2(12, 0), begin, p.ScreenAt(new Vector2(65, 35)));
         Texture2D shot = p.Shot();
         TestPlayer.Near(Color.green, shot.GetPixel(65, 30));
         TestPlayer.Near(Color.blue, shot.GetPixel(65, 40));
@@ -216,7 +198,7 @@ public class RetouchTests
     public void RegionCloneHandlesScaleTheCopyEvenlyAndAlongOneAxis()
     {
         TestPlayer p = OpenCutSquare().Do("slide Window/Content/BottomBar/FeatherBar/Slider 1");
-        Vector2 centre = At(p, new Vector2(35, 35)), begin = Handle(p, "HandleScaleAll") + new Vector2(8, 8);
+        Vector2 centre = p.ScreenAt(new Vector2(35, 35)), begin = Handle(p, "HandleScaleAll") + new Vector2(8, 8);
         Gesture(p, Handle(p, "HandleScaleAll"), begin, centre + (begin - centre) * 2);
         Texture2D shot = p.Shot();
         TestPlayer.Near(Color.green, shot.GetPixel(18, 18));
@@ -234,13 +216,13 @@ public class RetouchTests
     public void RegionCloneHandlesFlipAndRotateTheCopyResetAndCloseUndoIt()
     {
         TestPlayer p = OpenCutSquare().Do("slide Window/Content/BottomBar/FeatherBar/Slider 1");
-        p.Do("tap Window/Content/View " + Text(Handle(p, "HandleFlip")));
+        p.Do("tap Window/Content/View " + TestPlayer.Text(Handle(p, "HandleFlip")));
         TestPlayer.Near(Color.blue, p.Shot().GetPixel(30, 28));
         TestPlayer.Near(Color.green, p.Shot().GetPixel(30, 42));
-        p.Do("tap Window/Content/View " + Text(Handle(p, "HandleFlip")));
+        p.Do("tap Window/Content/View " + TestPlayer.Text(Handle(p, "HandleFlip")));
         TestPlayer.Near(Color.green, p.Shot().GetPixel(30, 28));
 
-        Vector2 centre = At(p, new Vector2(35, 35)), begin = Handle(p, "HandleRotate") + new Vector2(0, 12), arm = begin - centre;
+        Vector2 centre = p.ScreenAt(new Vector2(35, 35)), begin = Handle(p, "HandleRotate") + new Vector2(0, 12), arm = begin - centre;
         Gesture(p, Handle(p, "HandleRotate"), begin, centre + new Vector2(-arm.y, arm.x));
         Texture2D shot = p.Shot();
         TestPlayer.Near(Color.blue, shot.GetPixel(28, 30));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using StbImageWriteSharp;
 using UnityEngine;
@@ -87,6 +88,22 @@ public class TestPlayer
         using (FileStream stream = File.Create(path))
             new ImageWriter().WritePng(rgba, w, h, ColorComponents.RedGreenBlueAlpha, stream);
         return path;
+    }
+
+    /// <summary>The screen point over image position (x, y) in the top scene's view, as laid out now.</summary>
+    public Vector2 ScreenAt(Vector2 pixel)
+    {
+        RectTransform view = (RectTransform)Player.Find("Window/Content/View").transform;
+        RectTransform image = (RectTransform)Player.Find("Window/Content/View/Image").transform;
+        return view.offsetMin + image.anchoredPosition + pixel * image.localScale.x;
+    }
+
+    /// <summary>That point as a command takes it: "X,Y".</summary>
+    public string At(float x, float y) { return Text(ScreenAt(new Vector2(x, y))); }
+
+    public static string Text(Vector2 v)
+    {
+        return v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>A PNG or JPG file read back, upright.</summary>

@@ -26,20 +26,11 @@ public class WarpTests
         return p;
     }
 
-    /// <summary>The screen point "X,Y" over image pixel (x, y) in the top scene's view, as laid out now.</summary>
-    private static string At(TestPlayer p, float x, float y)
-    {
-        FreeImageView view = p.Player.Find("Window/Content/View").GetComponent<FreeImageView>();
-        Vector2 origin = view.ScreenPositionToImagePosition(Vector2.zero);
-        float s = view.GetImageScale();
-        return ((x - origin.x) * s).ToString(CultureInfo.InvariantCulture) + "," + ((y - origin.y) * s).ToString(CultureInfo.InvariantCulture);
-    }
-
-    private static void Tap(TestPlayer p, float x, float y) { p.Do("tap Window/Content/View " + At(p, x, y)); }
+    private static void Tap(TestPlayer p, float x, float y) { p.Do("tap Window/Content/View " + p.At(x, y)); }
 
     private static void Drag(TestPlayer p, float x0, float y0, float x1, float y1)
     {
-        p.Do("drag Window/Content/View " + At(p, x0, y0) + " " + At(p, x1, y1));
+        p.Do("drag Window/Content/View " + p.At(x0, y0) + " " + p.At(x1, y1));
     }
 
     /// <summary>n nodes on a circle about (cx, cy), the first at its right.</summary>
@@ -123,7 +114,7 @@ public class WarpTests
     public void CircleWarpPushesGrowsAndTurnsThePictureInTheCircleWhileTheFingerIsHeld()
     {
         TestPlayer p = Open(4, "SceneCircleWarp");
-        p.Do("down Window/Content/View " + At(p, 60, 45), "move " + At(p, 70, 45));
+        p.Do("down Window/Content/View " + p.At(60, 45), "move " + p.At(70, 45));
         Assert.InRange(SourceX(p.Shot().GetPixel(70, 45)), 59.5f, 61.5f);
         p.Do("up");
         Texture2D moved = p.Shot();
@@ -131,10 +122,10 @@ public class WarpTests
         AssertUnwarpedAt(moved, 100, 45);
         AssertUndoRedoReset(p, moved, 70, 45);
 
-        p.Do("tap Window/Content/TopBar/ButtonWarpScale", "down Window/Content/View " + At(p, 60, 45), "move " + At(p, 40, 45), "up");
+        p.Do("tap Window/Content/TopBar/ButtonWarpScale", "down Window/Content/View " + p.At(60, 45), "move " + p.At(40, 45), "up");
         Assert.InRange(SourceX(p.Shot().GetPixel(66, 45)), 61, 65);
         p.Do("tap Window/Content/TopBar/ButtonReset", "tap Window/Content/TopBar/ButtonWarpRotate");
-        p.Do("down Window/Content/View " + At(p, 60, 45), "move " + At(p, 68, 45), "up");
+        p.Do("down Window/Content/View " + p.At(60, 45), "move " + p.At(68, 45), "up");
         Texture2D turned = p.Shot();
         Assert.True(SourceY(turned.GetPixel(64, 45)) > 47, "a turn clockwise brings the picture above down to the right");
         AssertOk(p, turned, 64, 45);
@@ -289,7 +280,7 @@ public class WarpTests
         for (int item = 4; item <= 8; item++)
         {
             p.Do("send OnMenuDialogButtonItemPressed " + item);
-            p.Do("down Window/Content/View " + At(p, 60, 45), "move " + At(p, 75, 45), "up");
+            p.Do("down Window/Content/View " + p.At(60, 45), "move " + p.At(75, 45), "up");
             p.Do("tap Window/TitleBar/ButtonClose", "frames 1");
             Assert.Equal("SceneMain", p.Scene);
             Assert.Equal(1, TestPlayer.App.mHistoryList.Count());
