@@ -405,7 +405,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width { get { return Host.ScreenWidth; } }
-        public static int height { get { return Host.ScreenHeight; } }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, Android = 11 }
@@ -454,7 +453,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Host.Log(message == null ? "Null" : message.ToString()); }
         public static void LogException(Exception exception) { Host.LogException(exception); }
     }
 }

@@ -87,7 +87,6 @@ namespace UnityEngine
             return block;
         }
 
-        public void SetPixel(int x, int y, Color color) { Store(x + y * width, color); }
         public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)

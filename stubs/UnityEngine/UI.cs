@@ -155,8 +155,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool IsInteractable() { return mInteractable; }
-
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
         public virtual void OnPointerDown(PointerEventData eventData) { if (mInteractable) DoStateTransition(SelectionState.Pressed, false); }
