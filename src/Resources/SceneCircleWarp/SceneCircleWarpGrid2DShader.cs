@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The warped grid of SceneCircleWarp: each vertex placed by uMatrix (the default vertex function), each pixel
+/// The warped grid of the warp tools: each vertex placed by uMatrix (the default vertex function), each pixel
 /// _MainTex at the interpolated uv.
 /// </summary>
 public class SceneCircleWarpGrid2DShader : Shader

@@ -1,13 +1,4 @@
-using UnityEngine;
-
-/// <summary>
-/// The warped grid of SceneRegionWarp: each vertex placed by uMatrix (the default vertex function), each pixel
-/// _MainTex at the interpolated uv.
-/// </summary>
-public class SceneRegionWarp_Grid2DShader : Shader
+/// <summary>The warped grid of SceneRegionWarp: the same as SceneCircleWarp's.</summary>
+public class SceneRegionWarp_Grid2DShader : SceneCircleWarpGrid2DShader
 {
-    public override Color Fragment(Material m, int pass, Vector2 uv)
-    {
-        return m.Sample("_MainTex", uv);
-    }
 }
