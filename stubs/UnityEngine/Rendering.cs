@@ -415,14 +415,12 @@ namespace UnityEngine
     /// <summary>Reads file:// URLs at once.</summary>
     public class WWW : CustomYieldInstruction
     {
-        private readonly byte[] mBytes;
-
         public WWW(string url)
         {
             try
             {
-                mBytes = File.ReadAllBytes(new Uri(url).LocalPath);
-                if (Texture2D.Decode(mBytes) == null) error = "not an image: " + url;
+                texture = Texture2D.Decode(File.ReadAllBytes(new Uri(url).LocalPath));
+                if (texture == null) error = "not an image: " + url;
             }
             catch (Exception e)
             {
@@ -433,6 +431,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return false; } }
         public bool isDone { get { return true; } }
         public string error { get; private set; }
-        public Texture2D texture { get { return mBytes == null ? null : Texture2D.Decode(mBytes); } }
+        public Texture2D texture { get; private set; }
     }
 }
