@@ -186,7 +186,7 @@ public class Player
                 Frame();
                 break;
             case "send":
-                SendToRoot(words[1], words.Length > 2 ? words[2] : null);
+                if (!Host.SendToComponents(Host.TopRoot, words[1], words.Length > 2 ? words[2] : null)) throw new Exception("no method " + words[1] + " on UI");
                 Frame();
                 break;
             case "frames":
@@ -205,20 +205,6 @@ public class Player
             default:
                 throw new Exception("unknown command " + words[0]);
         }
-    }
-
-    /// <summary>Calls METHOD on the top root's components, as an inspector-wired listener would.</summary>
-    private static void SendToRoot(string method, string arg)
-    {
-        foreach (Component c in Host.TopRoot.GetComponents<Component>())
-        {
-            if (Host.HasMethod(c, method, arg == null ? 0 : 1))
-            {
-                if (arg == null) Host.Send(c, method); else Host.Send(c, method, arg);
-                return;
-            }
-        }
-        throw new Exception("no method " + method + " on UI");
     }
 
     /// <summary>One frame, at least 1/60 s after the one before; a scene loaded at its end gets one more, to start.</summary>

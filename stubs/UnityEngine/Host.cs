@@ -160,8 +160,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasMethod(object target, string method, int argCount) { return FindMethod(target.GetType(), method, argCount) != null; }
-
         internal static MethodInfo FindMethod(Type type, string method, int argCount)
         {
             string key = type.FullName + ":" + method + ":" + argCount;
@@ -196,15 +194,22 @@ namespace UnityEngine
             mMessages.Add(() =>
             {
                 GameObject go = GameObject.Find(objectName);
-                if (go == null) { Log("SendMessage: no object " + objectName); return; }
-                foreach (Component c in go.mComponents.ToArray())
-                {
-                    if (FindMethod(c.GetType(), method, arg == null ? 0 : 1) != null)
-                    {
-                        if (arg == null) Send(c, method); else Send(c, method, arg);
-                    }
-                }
+                if (go == null) Log("SendMessage: no object " + objectName);
+                else SendToComponents(go, method, arg);
             });
+        }
+
+        /// <summary>Calls a method with no argument or one string (converted to its parameter's type) on each component that has it; false when none has.</summary>
+        public static bool SendToComponents(GameObject go, string method, string arg)
+        {
+            bool found = false;
+            foreach (Component c in go.mComponents.ToArray())
+            {
+                if (FindMethod(c.GetType(), method, arg == null ? 0 : 1) == null) continue;
+                found = true;
+                if (arg == null) Send(c, method); else Send(c, method, arg);
+            }
+            return found;
         }
 
         internal static void SendDimensionsChanged(RectTransform rt)
