@@ -118,8 +118,7 @@ public class SceneCrop : MonoBehaviour
 
         mHandleType = HandleType.None;
 
-        // The picture on top of the history is kept as the source texture and as the target of
-        // Reset.
+        // The picture on top of the history is kept as the target of Reset.
         mTextureOriginal = App.Instance().mHistoryList.Current ();
         SetTexture (mTextureOriginal);
     }
@@ -166,26 +165,28 @@ public class SceneCrop : MonoBehaviour
         // texture, so nothing happens.
         if (mCropTextureWidth > 0
         &&  mCropTextureHeight > 0) {
+            // The crop is taken from the picture on display, which is the result of any earlier crop.
+            Texture textureShown = mImageView.mImage.texture;
             // Crop offset as a fraction of the displayed image. Example: image rect x = 100, width
             // 400, crop x = 200 gives 0.25.
             float rectPivotX = (mRectCrop.x - mRectImage.x) / mRectImage.width;
             float rectPivotY = (mRectCrop.y - mRectImage.y) / mRectImage.height;
             // Crop size as a fraction of the source texture. Example: 960 of 1920 pixels gives
             // 0.5. This equals the crop width divided by the image rect width, up to rounding.
-            float rectMaxX = (float)(mCropTextureWidth) / (float)(mTextureOriginal.width);
-            float rectMaxY = (float)(mCropTextureHeight) / (float)(mTextureOriginal.height);
+            float rectMaxX = (float)(mCropTextureWidth) / (float)(textureShown.width);
+            float rectMaxY = (float)(mCropTextureHeight) / (float)(textureShown.height);
 
             mMaterialCrop.SetVector ("uRectCrop", new Vector4 (rectPivotX, rectPivotY, rectMaxX, rectMaxY));
 
             RenderTexture rt = RenderTexture.GetTemporary (mCropTextureWidth, mCropTextureHeight, 0, RenderTextureFormat.ARGB32);
             // Clamp stops samples at the image border from wrapping in texels from the opposite
             // side.
-            mTextureOriginal.wrapMode = TextureWrapMode.Clamp;
+            textureShown.wrapMode = TextureWrapMode.Clamp;
             rt.wrapMode = TextureWrapMode.Clamp;
             // The temporary texture may come back with old contents, and the blit overwrites all
             // of it.
             rt.DiscardContents ();
-            Graphics.Blit (mTextureOriginal, rt, mMaterialCrop, 0);
+            Graphics.Blit (textureShown, rt, mMaterialCrop, 0);
             // ReadPixels copies from the active render target, so rt must be active before the
             // copy. It is released only after the copy is done.
             RenderTexture.active = rt;
@@ -444,7 +445,7 @@ public class SceneCrop : MonoBehaviour
 
     private void UpdateTextImageSize ()
     {
-        if (mTextureOriginal != null) {
+        if (mImageView.mImage.texture != null) {
             // The label is placed at the crop centre, which assumes its anchored position uses the
             // same view coordinates.
             RectTransform rectTransform = mTextImageSize.GetComponent<RectTransform> ();
@@ -452,8 +453,8 @@ public class SceneCrop : MonoBehaviour
 
             // Converts the view size to source pixels. Example: source 1920 wide, image rect 480
             // wide, crop 240 wide gives 960. The cast truncates.
-            mCropTextureWidth = (int)(mTextureOriginal.width * mRectCrop.width / mRectImage.width);
-            mCropTextureHeight = (int)(mTextureOriginal.height * mRectCrop.height / mRectImage.height);
+            mCropTextureWidth = (int)(mImageView.mImage.texture.width * mRectCrop.width / mRectImage.width);
+            mCropTextureHeight = (int)(mImageView.mImage.texture.height * mRectCrop.height / mRectImage.height);
         }
         else {
             mCropTextureWidth = 0;

@@ -70,6 +70,17 @@ public class ToolTests
     }
 
     [Fact]
+    public void ASecondCropCropsThePictureOnDisplay()
+    {
+        // The 40x30 crop fills the view as the photo did: its right edge to the middle keeps its left half.
+        TestPlayer p = Open80x60().Do("send OnMenuDialogButtonItemPressed 2", "drag Window/Content/View 450,557 240,400 20",
+            "tap Window/Content/TopBar/ButtonCrop", "drag Window/Content/View 450,400 240,400 20",
+            "tap Window/Content/TopBar/ButtonCrop", "tap Window/Content/TopBar/ButtonOk");
+        Assert.Equal(20, Current.width);
+        Assert.Equal(30, Current.height);
+    }
+
+    [Fact]
     public void ResizeGivesTheTypedSizeWithAndWithoutTheRatio()
     {
         TestPlayer p = Open80x60();
