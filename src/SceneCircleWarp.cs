@@ -174,6 +174,7 @@ public class SceneCircleWarp : MonoBehaviour
 		// The undeformed grid is the first history entry; hasOk in UpdateUIStates relies on it
 		// being at index 0.
 		mHistoryList.Add(mVerticesCurrent);
+		UpdateUIStates();
 
 		// Listeners are added here, not in Start, so each call to SetTexture adds another copy of
 		// them.

@@ -1,5 +1,6 @@
 using System.Globalization;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -129,6 +130,17 @@ public class WarpTests
         Texture2D turned = p.Shot();
         Assert.True(SourceY(turned.GetPixel(64, 45)) > 47, "a turn clockwise brings the picture above down to the right");
         AssertOk(p, turned, 64, 45);
+    }
+
+    [Fact]
+    public void CircleWarpStartsWithUndoRedoResetAndOkOff()
+    {
+        TestPlayer p = Open(4, "SceneCircleWarp");
+        string[] buttons = { "ButtonUndo", "ButtonRedo", "ButtonReset", "ButtonOk" };
+        Assert.All(buttons, b => Assert.False(p.Player.Find("Window/Content/TopBar/" + b).GetComponent<Selectable>().interactable));
+        p.Do("tap Window/Content/TopBar/ButtonUndo", "down Window/Content/View " + p.At(60, 45), "move " + p.At(70, 45), "up");
+        Assert.InRange(SourceX(p.Shot().GetPixel(70, 45)), 59.5f, 61.5f);
+        Assert.True(p.Player.Find("Window/Content/TopBar/ButtonOk").GetComponent<Selectable>().interactable);
     }
 
     [Fact]
