@@ -413,6 +413,7 @@ public class SceneRegionPointWarp : MonoBehaviour
         {
             Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			mThread.mMouseBegin = nMousePosition;
+			mThread.Prepare();
             // The start state stays untouched for the whole drag; each OnDrag computes from it
             // anew rather than adding to the previous frame.
             mVerticesBefore = mVerticesCurrent;

@@ -220,6 +220,21 @@ public class WarpTests
     }
 
     [Fact]
+    public void RegionPointWarpCarriesThePointUnderTheFingerOnEveryDrag()
+    {
+        TestPlayer p = Open(6, "SceneRegionPointWarp");
+        EditCurves(p, "SceneRegionPointWarp", Ring(60, 45, 30, 4));
+        Tap(p, 90, 45);
+        p.Do("tap Window/Content/TopBar/ButtonWarpMove");
+        // The drag begins 3.5 pixels (over 10 screen pixels) from the press; that point goes to the finger's end.
+        p.Do("down Window/Content/View " + p.At(60, 45), "move " + p.At(63.5f, 45), "move " + p.At(75, 45), "up");
+        Assert.InRange(SourceX(p.Shot().GetPixel(75, 45)), 62.5f, 64.5f);
+        p.Do("tap Window/Content/TopBar/ButtonReset");
+        p.Do("down Window/Content/View " + p.At(50, 40), "move " + p.At(50, 43.5f), "move " + p.At(50, 55), "up");
+        Assert.InRange(SourceY(p.Shot().GetPixel(50, 55)), 42.5f, 44.5f);
+    }
+
+    [Fact]
     public void RegionWarpMovesTheInnerCurveWholeAndFadesOutTowardsTheOuter()
     {
         TestPlayer p = Open(7, "SceneRegionWarp");
