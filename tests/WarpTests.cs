@@ -203,13 +203,20 @@ public class WarpTests
         Assert.Single(Host.Roots);
     }
 
-    [Fact]
-    public void RegionPointWarpWarpsTheInsideOfThePickedCurve()
+    /// <summary>Region point warp with a ring about (60, 45) drawn and picked, Move on.</summary>
+    private static TestPlayer MovingInRing()
     {
         TestPlayer p = Open(6, "SceneRegionPointWarp");
         EditCurves(p, "SceneRegionPointWarp", Ring(60, 45, 30, 4));
         Tap(p, 90, 45);
         p.Do("tap Window/Content/TopBar/ButtonWarpMove");
+        return p;
+    }
+
+    [Fact]
+    public void RegionPointWarpWarpsTheInsideOfThePickedCurve()
+    {
+        TestPlayer p = MovingInRing();
         Drag(p, 60, 45, 90, 45);
         Texture2D warped = p.Shot();
         Assert.True(SourceX(warped.GetPixel(60, 45)) < 57, "the inside follows the drag");
@@ -222,10 +229,7 @@ public class WarpTests
     [Fact]
     public void RegionPointWarpCarriesThePointUnderTheFingerOnEveryDrag()
     {
-        TestPlayer p = Open(6, "SceneRegionPointWarp");
-        EditCurves(p, "SceneRegionPointWarp", Ring(60, 45, 30, 4));
-        Tap(p, 90, 45);
-        p.Do("tap Window/Content/TopBar/ButtonWarpMove");
+        TestPlayer p = MovingInRing();
         // The drag begins 3.5 pixels (over 10 screen pixels) from the press; that point goes to the finger's end.
         p.Do("down Window/Content/View " + p.At(60, 45), "move " + p.At(63.5f, 45), "move " + p.At(75, 45), "up");
         Assert.InRange(SourceX(p.Shot().GetPixel(75, 45)), 62.5f, 64.5f);
