@@ -91,10 +91,12 @@ public class SceneResize : MonoBehaviour
 
     public void OnButtonApplyResizePressed()
     {
-        // int.Parse throws on empty or non-numeric text, and a zero size cannot be used to make a
-        // texture.
-        int width = int.Parse(mInputFieldWidth.text);
-        int height = int.Parse(mInputFieldHeight.text);
+        // Text that is empty or not a number reads as 0, and a size below 1 leaves the picture as
+        // it is, since it cannot be used to make a texture.
+        int width, height;
+        int.TryParse(mInputFieldWidth.text, out width);
+        int.TryParse(mInputFieldHeight.text, out height);
+        if (width < 1 || height < 1) return;
 
         RenderTexture renderTexture = RenderTexture.GetTemporary(width, height, 0, RenderTextureFormat.ARGB32);
         mTextureOriginal.wrapMode = TextureWrapMode.Clamp;
@@ -120,15 +122,16 @@ public class SceneResize : MonoBehaviour
 
     public void OnInputFieldValueWidthChanged(string value)
     {
-        int width = int.Parse(mInputFieldWidth.text);
+        int width;
+        int.TryParse(mInputFieldWidth.text, out width);
 
         if (mToggleConstraintsRatio.isOn)
         {
             // Height follows the original aspect ratio, for example a width of 800 on a 1600x1200
-            // original gives a height of 600. This assignment fires the height handler, which
-            // recomputes the width from the rounded height.
+            // original gives a height of 600. It is set without firing the height handler, so the
+            // typed width stays as typed.
             int height = Mathf.RoundToInt((width * mTextureOriginal.height) / (float)mTextureOriginal.width);
-            mInputFieldHeight.text = string.Format("{0}", height);
+            mInputFieldHeight.SetTextWithoutNotify(string.Format("{0}", height));
         }
 
         UpdateSize();
@@ -136,12 +139,13 @@ public class SceneResize : MonoBehaviour
 
     public void OnInputFieldValueHeightChanged(string value)
     {
-        int height = int.Parse(mInputFieldHeight.text);
+        int height;
+        int.TryParse(mInputFieldHeight.text, out height);
 
         if (mToggleConstraintsRatio.isOn)
         {
             int width = Mathf.RoundToInt((height * mTextureOriginal.width) / (float)mTextureOriginal.height);
-            mInputFieldWidth.text = string.Format("{0}", width);
+            mInputFieldWidth.SetTextWithoutNotify(string.Format("{0}", width));
         }
 
         UpdateSize();
@@ -152,9 +156,10 @@ public class SceneResize : MonoBehaviour
         // Turning the toggle on makes width the leading value, and height is derived from it.
         if (mToggleConstraintsRatio.isOn)
         {
-            int width = int.Parse(mInputFieldWidth.text);
+            int width;
+            int.TryParse(mInputFieldWidth.text, out width);
             int height = Mathf.RoundToInt((width * mTextureOriginal.height) / (float)mTextureOriginal.width);
-            mInputFieldHeight.text = string.Format("{0}", height);
+            mInputFieldHeight.SetTextWithoutNotify(string.Format("{0}", height));
         }
 
         UpdateSize();
@@ -162,8 +167,9 @@ public class SceneResize : MonoBehaviour
 
     public void UpdateSize()
     {
-        int width = int.Parse(mInputFieldWidth.text);
-        int height = int.Parse(mInputFieldHeight.text);
+        int width, height;
+        int.TryParse(mInputFieldWidth.text, out width);
+        int.TryParse(mInputFieldHeight.text, out height);
 
         int offset = 10;
 

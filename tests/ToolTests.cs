@@ -84,15 +84,20 @@ public class ToolTests
     public void ResizeGivesTheTypedSizeWithAndWithoutTheRatio()
     {
         TestPlayer p = Open80x60();
-        // The scene's fields start empty, so its first width handler fails to parse the height.
-        Assert.Contains("FormatException", p.Player.Do("send OnMenuDialogButtonItemPressed 3"));
+        Assert.DoesNotContain("Exception", p.Player.Do("send OnMenuDialogButtonItemPressed 3"));
         InputField width = p.Player.Find("Window/Content/BottomBar/WidthGroup/InputField").GetComponent<InputField>();
         InputField height = p.Player.Find("Window/Content/BottomBar/HeightGroup/InputField").GetComponent<InputField>();
         Assert.Equal("60", height.text);
 
         p.Do("toggle Window/Content/BottomBar/Toggle", "type Window/Content/BottomBar/WidthGroup/InputField 40");
         Assert.Equal("30", height.text);
-        p.Do("toggle Window/Content/BottomBar/Toggle", "type Window/Content/BottomBar/HeightGroup/InputField 20");
+        // The typed width stays as typed; the height follows it, rounded. An emptied field reads as 0.
+        p.Do("type Window/Content/BottomBar/WidthGroup/InputField 50");
+        Assert.Equal("50", width.text);
+        Assert.Equal("38", height.text);
+        p.Do("type Window/Content/BottomBar/WidthGroup/InputField ");
+        Assert.Equal("0", height.text);
+        p.Do("type Window/Content/BottomBar/WidthGroup/InputField 40", "toggle Window/Content/BottomBar/Toggle", "type Window/Content/BottomBar/HeightGroup/InputField 20");
         Assert.Equal("40", width.text);
         p.Do("tap Window/Content/TopBar/ButtonReset");
         Assert.Equal("80", width.text);
@@ -104,6 +109,11 @@ public class ToolTests
         Assert.Equal(4, Current.height);
         TestPlayer.Near(Color.red, Current.GetPixel(1, 0));
         TestPlayer.Near(Color.white, Current.GetPixel(14, 3));
+
+        // A size below 1 leaves the picture as it is.
+        p.Do("send OnMenuDialogButtonItemPressed 3", "type Window/Content/BottomBar/HeightGroup/InputField ", "tap Window/Content/TopBar/ButtonOk");
+        Assert.Equal("SceneMain", p.Scene);
+        Assert.Equal(2, TestPlayer.App.mHistoryList.Count());
     }
 
     [Fact]

@@ -235,5 +235,7 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        public void SetTextWithoutNotify(string value) { mText = value ?? ""; }
     }
 }
