@@ -42,9 +42,8 @@ public class MLS
             }
             else
             {
-                // A point sitting on a control point gets float.MaxValue. Summing two such weights
-                // overflows w_sum to infinity, and the centroid divisions then give NaN.
-                w = float.MaxValue;
+                // A point sitting on a control point goes to that point's target.
+                return q[i];
             }
             weights.Add(w);
         }

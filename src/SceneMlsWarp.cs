@@ -305,6 +305,9 @@ public class SceneMLSWarp : MonoBehaviour {
                 this.mControlPointsBefore.Add(pos);
                 this.mControlPointsIsGroup.Add(false);
             }
+            // The warp steps were made for the points as they were, so they are dropped.
+            this.mHistoryList.Clear();
+            this.UpdateButtonStates();
 
             this.mUIGraphic.SetVerticesDirty();
         }

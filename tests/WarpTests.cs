@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -166,8 +167,18 @@ public class WarpTests
         Drag(p, 61, 46, 77, 46);
         p.Do("tap Window/Content/TopBar/ButtonReset");
         AssertUnwarped(p.Shot());
+        // A point added or taken away in node edit drops the warp steps made for the points before.
+        Drag(p, 61, 46, 77, 46);
+        p.Do("tap Window/Content/TopBar/ButtonNodeEdit");
+        Tap(p, 30, 30);
+        Assert.DoesNotContain("Exception", p.Player.Do("tap Window/Content/TopBar/ButtonUndo"));
+        Tap(p, 30, 30);
+        p.Do("tap Window/Content/TopBar/ButtonWarp");
         Drag(p, 61, 46, 77, 46);
         AssertOk(p, warped, 77, 46);
+        // A vertex on a control point goes to that point's target.
+        List<Vector2> before = new List<Vector2> { new Vector2(61, 46), new Vector2(15, 15) };
+        Assert.Equal(new Vector2(77, 46), MLS.Run2(before, new List<Vector2> { new Vector2(77, 46), before[1] }, before[0]));
     }
 
     [Fact]
