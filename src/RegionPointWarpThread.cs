@@ -73,9 +73,9 @@ public class RegionPointWarpThread : PNThread
                     }
                 }
 
-                // The min and max limits record vertices marked 1, not the inside ones, so Process
-                // scans the range they span.
-                if (side == 1)
+                // The min and max limits record the inside vertices, so Process scans the range
+                // they span.
+                if (side == 0)
                 {
                     // update min max
                     if (mMinX > x)
@@ -110,16 +110,17 @@ public class RegionPointWarpThread : PNThread
         // Scale is the ratio of mouse distances from the box centre, clamped to 0.2 through 2.0.
         float rateScale = Vector2.Distance(center, mMouseNow) / Vector2.Distance(center, mMouseBegin);
         rateScale = Mathf.Clamp(rateScale, 0.2f, 2.0f);
-		// Degrees are converted to radians here, so the clamp of plus or minus 30 acts on radians.
+		// Degrees are converted to radians here, and the turn is held within plus or minus 30
+		// degrees.
 		float deg = PNMath.GetSide(center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - center, mMouseBegin - center) * 3.1415927f / 180;
-		deg = Mathf.Clamp(deg, -30, 30);
+		deg = Mathf.Clamp(deg, -30 * 3.1415927f / 180, 30 * 3.1415927f / 180);
 
 		mProgress = 0;
         float scale = 1.0f / mGrid.mVertexCount;
-        // Upper bounds are exclusive, so the last row and column of the range are never visited.
-        for (int i = mMinY; i < mMaxY; ++i)
+        // Upper bounds are inclusive, so the last row and column of the range are visited too.
+        for (int i = mMinY; i <= mMaxY; ++i)
         {
-            for (int j = mMinX; j < mMaxX; ++j)
+            for (int j = mMinX; j <= mMaxX; ++j)
             {		
                 int index = mGrid.VertexIndex(j, i);
 				Vector2 pointBegin = verticesBefore[index];

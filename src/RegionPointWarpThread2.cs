@@ -59,7 +59,7 @@ public class RegionPointWarpThread2 : PNThread
 		rateMove = Mathf.Clamp(rateMove, 0.4f, 1.6f);
 
 		float deg = -PNMath.GetSide(mBoundingBox.center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - mBoundingBox.center, mMouseBegin - mBoundingBox.center) * 3.1415927f / 180;
-		deg = Mathf.Clamp(deg, -30, 30);
+		deg = Mathf.Clamp(deg, -30 * 3.1415927f / 180, 30 * 3.1415927f / 180);
 
 		// A point far outside the image is taken as surely outside the curve; vertices on the
 		// opposite side from it are inside.

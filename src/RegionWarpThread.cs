@@ -90,9 +90,9 @@ public class RegionWarpThread : PNThread
 						}
 					}
 				}
-				// Collects the bounds of the fixed vertices; Process loops only within these, and
-				// the upper bounds are exclusive there.
-				if (num5 == 2)
+				// Collects the bounds of the vertices that move; Process loops only within these, and
+				// the upper bounds are inclusive there.
+				if (num5 != 2)
 				{
 					if (mMinX > j)
 					{
@@ -128,12 +128,12 @@ public class RegionWarpThread : PNThread
 		num = Mathf.Clamp(num, 0.5f, 1.5f);
 		// Angle in radians, signed by which side of the centre-to-start line the cursor is.
 		float num2 = PNMath.GetSide(mBoundingBoxInner.center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - mBoundingBoxInner.center, mMouseBegin - mBoundingBoxInner.center) * Mathf.PI / 180f;
-		num2 = Mathf.Clamp(num2, -30f, 30f);
+		num2 = Mathf.Clamp(num2, -30f * Mathf.PI / 180f, 30f * Mathf.PI / 180f);
 		mProgress = 0f;
 		float num3 = 1f / (float)mGrid.mVertexCount;
-		for (int i = mMinY; i < mMaxY; i++)
+		for (int i = mMinY; i <= mMaxY; i++)
 		{
-			for (int j = mMinX; j < mMaxX; j++)
+			for (int j = mMinX; j <= mMaxX; j++)
 			{
 				int num4 = mGrid.VertexIndex(j, i);
 				Vector2 vector2 = verticesBefore[num4];

@@ -367,9 +367,10 @@ public class SceneRegionPointWarp : MonoBehaviour
         SceneCurveEdit.mOnSceneUnload = null;
         SceneCurveEdit.RecreateCurves(mImageView);
         // Curves may have been recreated, so the old selection is dropped and the warp tools
-        // disabled until a new pick.
+        // disabled until a new pick, which region select is back on for.
         mCurve = null;
         SceneCurveEdit.SelectCurve(mImageView, mCurve, false);
+        OnButtonRegionSelectPressed();
 
         UpdateButtonStates();
     }

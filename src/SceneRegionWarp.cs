@@ -303,10 +303,12 @@ public class SceneRegionWarp : MonoBehaviour
 	{
 		SceneCurveEdit.mOnSceneUnload = null;
 		SceneCurveEdit.RecreateCurves(mImageView);
-		// Clears the outer selection because recreated curves are new objects; the inner reference
-		// is kept, so it may point at a curve no longer shown.
+		// Clears both selections because recreated curves are new objects, and goes back to
+		// picking the outer curve.
 		mCurveOuter = null;
+		mCurveInner = null;
 		SceneCurveEdit.SelectCurve(mImageView, mCurveOuter, false);
+		OnButtonRegionSelectOuterPressed();
 		UpdateButtonStates();
 	}
 

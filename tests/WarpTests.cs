@@ -233,6 +233,24 @@ public class WarpTests
         Assert.True(SourceX(warped.GetPixel(60, 45)) < 57, "the inside follows the drag");
         AssertUnwarpedAt(warped, 10, 45, 110, 45, 60, 5, 100, 80);
         AssertUndoRedoReset(p, warped, 60, 45);
+
+        // Back from the curve editor the pick is gone, so a drag warps nothing.
+        p.Do("tap Window/Content/TopBar/ButtonRegionEdit");
+        DrawClosedCurve(p, Ring(102, 90, 16, 4));
+        p.Do("tap Window/Content/TopBar/ButtonOk", "frames 1");
+        Drag(p, 60, 45, 90, 45);
+        AssertUnwarped(p.Shot());
+        // Inside a curve across the picture's edge, the edge row moves with the rows next to it.
+        Tap(p, 118, 90);
+        p.Do("tap Window/Content/TopBar/ButtonWarpMove");
+        Drag(p, 100, 88, 108, 88);
+        Texture2D edge = p.Shot();
+        Assert.True(SourceX(edge.GetPixel(108, 88)) < 105, "the inside follows the drag");
+        Assert.InRange(SourceX(edge.GetPixel(108, 89)) - SourceX(edge.GetPixel(108, 88)), -0.5f, 0.5f);
+
+        p.Do("tap Window/Content/TopBar/ButtonRegionSelect");
+        Tap(p, 90, 45);
+        p.Do("tap Window/Content/TopBar/ButtonWarpMove");
         Drag(p, 60, 45, 90, 45);
         AssertOk(p, warped, 60, 45);
     }
@@ -265,6 +283,17 @@ public class WarpTests
         Assert.InRange(band, 1, 0.8f * inner);
         AssertUnwarpedAt(warped, 10, 45, 110, 45, 5, 5, 115, 85);
         AssertUndoRedoReset(p, warped, 66, 45);
+        // Back from the curve editor both picks are gone: a drag warps nothing, and a new outer
+        // curve alone leaves the warp tools off.
+        p.Do("tap Window/Content/TopBar/ButtonRegionEdit", "tap Window/Content/TopBar/ButtonOk", "frames 1");
+        Drag(p, 60, 45, 75, 45);
+        AssertUnwarped(p.Shot());
+        p.Do("tap Window/Content/TopBar/ButtonRegionOuterSelect");
+        Tap(p, 100, 45);
+        Assert.False(p.Player.Find("Window/Content/TopBar/ButtonWarpMove").GetComponent<Selectable>().interactable);
+        p.Do("tap Window/Content/TopBar/ButtonRegionInnerSelect");
+        Tap(p, 75, 45);
+        p.Do("tap Window/Content/TopBar/ButtonWarpMove");
         Drag(p, 60, 45, 75, 45);
         AssertOk(p, warped, 66, 45);
     }
