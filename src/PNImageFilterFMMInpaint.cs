@@ -394,10 +394,8 @@ public class PNImageFilterFMMInpaint
 		}
 		while(mHeap.Count != 0)
 		{
-			// The list pops from the end, so it acts as a stack, not a priority queue. Points are
-			// handled last in, first out, not by smallest distance.
-			Vector2 currentPoint = mHeap[mHeap.Count - 1];
-			mHeap.RemoveAt(mHeap.Count - 1);
+			// Points are handled by smallest distance first.
+			Vector2 currentPoint = PopNearest();
 			
 			int i = (int)currentPoint.x;
 			int j = (int)currentPoint.y;
@@ -462,8 +460,7 @@ public class PNImageFilterFMMInpaint
 		}
 		while(mHeap.Count != 0)
 		{
-			Vector2 currentPoint = mHeap[mHeap.Count - 1];
-			mHeap.RemoveAt(mHeap.Count - 1);
+			Vector2 currentPoint = PopNearest();
 			
 			//修改标记
 			int i = (int)currentPoint.x;
@@ -552,7 +549,7 @@ public class PNImageFilterFMMInpaint
 				double Wei = Dst * Dir * Lev;
 				
 				//化简后的结果，不变得无法梯度
-				double u0 = 0, v0 = 0, w0 = 0;
+				double u0 = 0, v0 = 0, w0 = 0, u1 = 0, v1 = 0, w1 = 0;
 				// The colour gradient is used only when all four neighbours are known. Otherwise
 				// the sample adds its plain colour.
 				if(mF[i0 + (j0 - 1) * mWidth] != INSIDE && mF[i0 - 1 + j0 * mWidth] != INSIDE &&
@@ -561,17 +558,39 @@ public class PNImageFilterFMMInpaint
 					u0 = mGiX[i0 + j0 * mWidth, 0];
 					v0 = mGiX[i0 + j0 * mWidth, 1];
 					w0 = mGiX[i0 + j0 * mWidth, 2];
+					u1 = mGiY[i0 + j0 * mWidth, 0];
+					v1 = mGiY[i0 + j0 * mWidth, 1];
+					w1 = mGiY[i0 + j0 * mWidth, 2];
 				}
 				
-				Ua += Wei * (mColorsSrc[i0 + j0 * mWidth].b + (u0 * rx + u0 * ry));
-				Ug += Wei * (mColorsSrc[i0 + j0 * mWidth].g + (v0 * rx + v0 * ry));
-				Ur += Wei * (mColorsSrc[i0 + j0 * mWidth].r + (w0 * rx + w0 * ry));
+				Ua += Wei * (mColorsSrc[i0 + j0 * mWidth].b + (u0 * rx + u1 * ry));
+				Ug += Wei * (mColorsSrc[i0 + j0 * mWidth].g + (v0 * rx + v1 * ry));
+				Ur += Wei * (mColorsSrc[i0 + j0 * mWidth].r + (w0 * rx + w1 * ry));
 				Is += Wei;
 			}
 		}
-		// The weighted sums divide by Is. If no KNOWN sample was found, Is is 0 and the result is
-		// not a number.
-		mColorsSrc[x + y * mWidth] = new Color((float)(Ur / Is), (float)(Ug / Is), (float)(Ua / Is), 1f);
+		// The weighted sums divide by Is. If no sample has any weight, Is is 0 and the pixel keeps
+		// its colour.
+		if(Is > 0)
+		{
+			mColorsSrc[x + y * mWidth] = new Color((float)(Ur / Is), (float)(Ug / Is), (float)(Ua / Is), 1f);
+		}
+	}
+
+	// Takes the point of smallest distance out of the list.
+	Vector2 PopNearest()
+	{
+		int top = 0;
+		for(int h = 1; h < mHeap.Count; h++)
+		{
+			if(mT[(int)mHeap[h].x + (int)mHeap[h].y * mWidth] < mT[(int)mHeap[top].x + (int)mHeap[top].y * mWidth])
+			{
+				top = h;
+			}
+		}
+		Vector2 point = mHeap[top];
+		mHeap.RemoveAt(top);
+		return point;
 	}
 
 	//检查是否合法

@@ -155,6 +155,24 @@ public class RetouchTests
     }
 
     [Fact]
+    public void RemoveAcneFollowsTheShadingAndFillsNextToTheEdgeToo()
+    {
+        // Red rises one step of 39 a row; a dark blemish of radius 3 at (20, 20).
+        TestPlayer p = TestPlayer.Open(40, 40, (x, y) => (x - 20) * (x - 20) + (y - 20) * (y - 20) <= 9 ? Spot : new Color(y / 39f, 0.5f, 0.5f))
+            .Do("send OnMenuDialogButtonItemPressed 13", "slide Window/Content/BottomBar/RadiusBar/Slider 5");
+        p.Do("tap Window/Content/View " + p.At(20.5f, 20.5f));
+        WaitForTheWorker(p, "Processing...", false);
+        p.Do("tap Window/Content/View " + p.At(2.5f, 2.5f));
+        WaitForTheWorker(p, "Processing...", false);
+        Texture2D shot = p.Shot();
+        // Down the middle the fill is off the shading by under 2 steps on average; by the edge it is not left dark.
+        float error = 0;
+        for (int y = 16; y <= 25; y++) error += Math.Abs(shot.GetPixel(20, y).r * 39 - y);
+        Assert.InRange(error / 10, 0, 1.8f);
+        TestPlayer.Near(new Color(5 / 39f, 0.5f, 0.5f), shot.GetPixel(5, 5), 0.05f);
+    }
+
+    [Fact]
     public void RemoveAcneResetAndCloseLeaveThePhotoAsItWas()
     {
         TestPlayer p = OpenBlemishes().Do("send OnMenuDialogButtonItemPressed 13");
