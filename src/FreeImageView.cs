@@ -252,6 +252,8 @@ public class FreeImageView : UIBehaviour, IBeginDragHandler, IDragHandler, IEndD
         // The relative distance change since the last event gives the scale step; going from 100
         // to 120 apart scales by 1.2.
         float scale = pointerDistance / mPointerDistance;
+        // The step stops at the smallest scale, so the position moves no further than the scale.
+        scale = Mathf.Max(scale, GetImageMinScale() / GetImageScale());
         mPointerDistance = pointerDistance;
         mPointerCenterPositionInView = centerPositionInView;
         mPointerPositionInView1 = position1;
@@ -261,6 +263,11 @@ public class FreeImageView : UIBehaviour, IBeginDragHandler, IDragHandler, IEndD
         // Moves the image so the point under the pinch centre stays in place while scaling.
         SetImagePosition(mPointerCenterPositionInView - (mPointerCenterPositionInView - mRectTransformImage.anchoredPosition) * scale);
         UpateAdjust();
+      }
+      else if(eventData.pointerId == mPointerID1)
+      {
+        // Between gestures the pointer left down is followed, so a pinch starts from where it is.
+        mPointerPositionInView1 = ScreenPositionToViewPosition(eventData.position);
       }
     }
 
@@ -318,11 +325,15 @@ public class FreeImageView : UIBehaviour, IBeginDragHandler, IDragHandler, IEndD
   {
     if(mIsEnabledFreeView)
     {
-      // Lifting any pointer ends the current gesture; the remaining pointer only resumes panning
-      // after the next pointer down, which takes the count back up to the matching mode.
+      // Lifting any pointer ends the current gesture. The pointer left down becomes pointer 1, so
+      // the next pointer down takes the count back up to a pinch against it.
       mPointerCount--;
 
-      mPointerID1 = -100;
+      if(eventData.pointerId == mPointerID1)
+      {
+        mPointerID1 = mPointerID2;
+        mPointerPositionInView1 = mPointerPositionInView2;
+      }
       mPointerID2 = -100;
       mMode = Mode.None;
     }

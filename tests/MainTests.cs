@@ -69,6 +69,11 @@ public class MainTests
         p.Do("tap Window/Content/View 240,400", "tap Window/Content/View 240,400");
         Assert.Equal(5.25f, Image(p).localScale.x, 3);
         Assert.Equal(new Vector2(30, 242.5f), Image(p).anchoredPosition);
+
+        // The finger left down after a pinch, moved on, is pinched against by the next finger.
+        p.Do("frames 20", "down Window/Content/View 200,400 0", "down Window/Content/View 280,400 1", "up 0", "move 300,400 1",
+            "down Window/Content/View 200,400 2", "move 150,400 2", "up 2", "up 1");
+        Assert.Equal(7.875f, Image(p).localScale.x, 3);
     }
 
     [Fact]
