@@ -49,14 +49,10 @@ public class DialogProgress : MonoBehaviour
             // update it
             if (mThread.Update())
             {
-                // wait thread finished
-                if (null != mOnFinishedEvent)
-                {
-                    // The callback is cleared after it runs, so it fires at most once per
-                    // StartThread even if Update runs again.
-                    mOnFinishedEvent();
-                    mOnFinishedEvent = null;
-                }
+                // The callback is cleared before it runs, so it fires at most once per
+                // StartThread, and a StartThread that it makes is kept.
+                OnThreadFinished onFinishedEvent = mOnFinishedEvent;
+                mOnFinishedEvent = null;
                 // The thread is dropped before hiding, so later frames skip all work until the
                 // next StartThread.
                 mThread = null;
@@ -64,6 +60,12 @@ public class DialogProgress : MonoBehaviour
                 // hide the ui
                 if (mDialogObject.activeSelf)
                     mDialogObject.SetActive(false);
+
+                // wait thread finished
+                if (null != onFinishedEvent)
+                {
+                    onFinishedEvent();
+                }
             }
             else
             {

@@ -285,10 +285,10 @@ public class PNMath
 			fy = cy = height - 1;
 
 		// At or below zero both neighbours collapse to 0, so negative coordinates clamp.
-		if (floorX <= 0)
+		if (x <= 0)
 			fx = cx = 0;
 
-		if (floorY <= 0)
+		if (y <= 0)
 			fy = cy = 0;
 
 		// Colors are row-major: index = y * width + x.

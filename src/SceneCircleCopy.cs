@@ -240,11 +240,13 @@ public class SceneCircleCopy : MonoBehaviour {
 			// Despite the name, this is the diameter in pixels: the copy buffer must hold the
 			// whole circle, so a radius of 40 gives an 80x80 texture.
 			int radius = Mathf.RoundToInt(mSliderRadius.value * 2);
-			// The copy buffer is reused across presses and is only recreated when the radius
-			// slider has changed its size.
+			// The copy buffer is reused across presses and is only recreated, the old one let go,
+			// when the radius slider has changed its size.
 			if (mRenderTextureCopyFrom == null || 
 				mRenderTextureCopyFrom.width != radius || 
 				mRenderTextureCopyFrom.height != radius) {
+				if (mRenderTextureCopyFrom != null)
+					Destroy (mRenderTextureCopyFrom);
 				mRenderTextureCopyFrom = new RenderTexture( radius, radius, 
 					0, RenderTextureFormat.ARGB32);
 				mRenderTextureCopyFrom.filterMode = FilterMode.Bilinear;

@@ -156,6 +156,9 @@ public class SceneCrop : MonoBehaviour
 
     private void OnButtonResetPressed ()
     {
+        // A crop on display is let go; the opened photo stays, as the history holds it.
+        if (mImageView.mImage.texture != mTextureOriginal)
+            Destroy (mImageView.mImage.texture);
         SetTexture (mTextureOriginal);
     }
 
@@ -200,9 +203,11 @@ public class SceneCrop : MonoBehaviour
 
             SetTexture (texture);
 
-            // release
+            // release, with the crop it replaces, but not the opened photo
             RenderTexture.active = null;
             RenderTexture.ReleaseTemporary (rt);
+            if (textureShown != mTextureOriginal)
+                Destroy (textureShown);
         }
     }
 

@@ -505,6 +505,9 @@ public class SceneRegionClone : MonoBehaviour
 		mIsNeedRecalculateData = false;
 		// Runs after the worker finishes, so its bounding box and feathered pixels are complete
 		// and the transform restarts from identity.
+		// The clone of an earlier extraction is let go before the new one is made.
+		if (mTextureClone != null)
+			Destroy(mTextureClone);
 		mTextureClone = new Texture2D(mThread.mW, mThread.mH, TextureFormat.ARGB32, false);
 
 		mPositionOriginalHandleFlip = new Vector3(mThread.mX, mThread.mY);
