@@ -112,8 +112,8 @@ public class RegionPointWarpThread : PNThread
         rateScale = Mathf.Clamp(rateScale, 0.2f, 2.0f);
 		// Degrees are converted to radians here, and the turn is held within plus or minus 30
 		// degrees.
-		float deg = PNMath.GetSide(center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - center, mMouseBegin - center) * 3.1415927f / 180;
-		deg = Mathf.Clamp(deg, -30 * 3.1415927f / 180, 30 * 3.1415927f / 180);
+		float angle = PNMath.GetSide(center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - center, mMouseBegin - center) * Mathf.PI / 180;
+		angle = Mathf.Clamp(angle, -30 * Mathf.PI / 180, 30 * Mathf.PI / 180);
 
 		mProgress = 0;
         float scale = 1.0f / mGrid.mVertexCount;
@@ -144,7 +144,7 @@ public class RegionPointWarpThread : PNThread
 
             	if (mWarpType == 2)
             	{
-                    pointBegin = PNMath.Rotate(center, pointBegin, -deg * fWarpValue);
+                    pointBegin = PNMath.Rotate(center, pointBegin, -angle * fWarpValue);
             	}
 
 				verticesCurrent[index] = pointBegin;

@@ -58,8 +58,8 @@ public class RegionPointWarpThread2 : PNThread
 		float rateMove = (mMouseNow.x - mMouseBegin.x + mBoundingBox.width) / mBoundingBox.width;
 		rateMove = Mathf.Clamp(rateMove, 0.4f, 1.6f);
 
-		float deg = -PNMath.GetSide(mBoundingBox.center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - mBoundingBox.center, mMouseBegin - mBoundingBox.center) * 3.1415927f / 180;
-		deg = Mathf.Clamp(deg, -30 * 3.1415927f / 180, 30 * 3.1415927f / 180);
+		float angle = -PNMath.GetSide(mBoundingBox.center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - mBoundingBox.center, mMouseBegin - mBoundingBox.center) * Mathf.PI / 180;
+		angle = Mathf.Clamp(angle, -30 * Mathf.PI / 180, 30 * Mathf.PI / 180);
 
 		// A point far outside the image is taken as surely outside the curve; vertices on the
 		// opposite side from it are inside.
@@ -99,7 +99,7 @@ public class RegionPointWarpThread2 : PNThread
 
                 		if (mWarpType == 2)
                 		{
-                            pointBegin = PNMath.Rotate(mMouseBegin, pointBegin, -deg * weight);
+                            pointBegin = PNMath.Rotate(mMouseBegin, pointBegin, -angle * weight);
                 		}
 
 						verticesCurrent[mGrid.VertexIndex(j, i)] = pointBegin;

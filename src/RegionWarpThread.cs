@@ -46,53 +46,51 @@ public class RegionWarpThread : PNThread
 		mMaxY = 0;
 		mBoundingBoxOuter = CurveMap.CalculateCurveBoundingBox(mCurveOuter);
 		mBoundingBoxInner = CurveMap.CalculateCurveBoundingBox(mCurveInner);
-		CurveMap curveMap = new CurveMap(mCurveOuter, 0, 0, -1, -1);
-		CurveMap curveMap2 = new CurveMap(mCurveInner, 0, 0, -1, -1);
+		CurveMap curveDataMapOuter = new CurveMap(mCurveOuter, 0, 0, -1, -1);
+		CurveMap curveDataMapInner = new CurveMap(mCurveInner, 0, 0, -1, -1);
 		// A point far outside any image; its side value gives the sign for "outside", so a vertex
 		// is inside a curve when its side has the opposite sign.
-		int num = -10000000;
-		int num2 = -10000000;
-		CurveMapData curveMapData = curveMap.GetMapData(num, num2);
-		CurveMapData curveMapData2 = curveMap2.GetMapData(num, num2);
+		CurveMapData curveDataOriginOuter = curveDataMapOuter.GetMapData(-10000000, -10000000);
+		CurveMapData curveDataOriginInner = curveDataMapInner.GetMapData(-10000000, -10000000);
 		mProgress = 0f;
-		float num3 = 1f / (float)mGrid.mVertexCount;
+		float scale = 1f / mGrid.mVertexCount;
 		for (int i = 0; i < mGrid.mVertexCountY; i++)
 		{
 			for (int j = 0; j < mGrid.mVertexCountX; j++)
 			{
-				int num4 = mGrid.VertexIndex(j, i);
-				Vector2 vector = mGrid.mVertices[num4];
+				int index = mGrid.VertexIndex(j, i);
+				Vector2 pointBegin = mGrid.mVertices[index];
 				// 2 = outside outer (fixed), 0 = inside inner (full warp weight 1), 1 = band
 				// between (blended weight).
-				int num5 = 2;
-				float num6 = 0f;
-				if (mBoundingBoxOuter.Contains(vector))
+				int side = 2;
+				float fWarpValue = 0f;
+				if (mBoundingBoxOuter.Contains(pointBegin))
 				{
-					CurveMapData mapData = curveMap.GetMapData((int)vector.x, (int)vector.y);
-					if (mapData.mSide * curveMapData.mSide < 0)
+					CurveMapData curveDataOuter = curveDataMapOuter.GetMapData((int)pointBegin.x, (int)pointBegin.y);
+					if (curveDataOuter.mSide * curveDataOriginOuter.mSide < 0)
 					{
-						CurveMapData mapData2 = curveMap2.GetMapData((int)vector.x, (int)vector.y);
-						if (mapData2.mSide * curveMapData2.mSide < 0)
+						CurveMapData curveDataInner = curveDataMapInner.GetMapData((int)pointBegin.x, (int)pointBegin.y);
+						if (curveDataInner.mSide * curveDataOriginInner.mSide < 0)
 						{
-							num5 = 0;
-							num6 = 1f;
+							side = 0;
+							fWarpValue = 1f;
 						}
 						else
 						{
-							num5 = 1;
-							float num7 = Vector2.Distance(vector, mapData2.mNearestPoint);
-							float num8 = Vector2.Distance(vector, mapData.mNearestPoint);
+							side = 1;
+							float distToInnerCurve = Vector2.Distance(pointBegin, curveDataInner.mNearestPoint);
+							float distToOuterCurve = Vector2.Distance(pointBegin, curveDataOuter.mNearestPoint);
 							// Weight falls from 1 at the inner curve to 0 at the outer. Example:
 							// distances 1 to inner and 3 to outer give 1 - 1/16 = 0.9375, squared
 							// to about 0.879.
-							num6 = 1f - num7 * num7 / ((num7 + num8) * (num7 + num8));
-							num6 *= num6;
+							fWarpValue = 1f - distToInnerCurve * distToInnerCurve / ((distToInnerCurve + distToOuterCurve) * (distToInnerCurve + distToOuterCurve));
+							fWarpValue *= fWarpValue;
 						}
 					}
 				}
 				// Collects the bounds of the vertices that move; Process loops only within these, and
 				// the upper bounds are inclusive there.
-				if (num5 != 2)
+				if (side != 2)
 				{
 					if (mMinX > j)
 					{
@@ -111,54 +109,54 @@ public class RegionWarpThread : PNThread
 						mMaxY = i;
 					}
 				}
-				mSideMapData[num4] = num5;
-				mWarpMapData[num4] = num6;
-				mProgress += num3;
+				mSideMapData[index] = side;
+				mWarpMapData[index] = fWarpValue;
+				mProgress += scale;
 			}
 		}
 	}
 
 	public void Process(Vector3[] verticesBefore, Vector3[] verticesCurrent)
 	{
-		Vector2 vector = mMouseNow - mMouseBegin;
+		Vector2 nMouseMove = mMouseNow - mMouseBegin;
 		Vector2 center = mBoundingBoxInner.center;
 		// Scale is the ratio of cursor distances from the inner box centre, limited to 0.5 to 1.5;
 		// a drag started on the centre divides by zero.
-		float num = Vector2.Distance(center, mMouseNow) / Vector2.Distance(center, mMouseBegin);
-		num = Mathf.Clamp(num, 0.5f, 1.5f);
+		float rateScale = Vector2.Distance(center, mMouseNow) / Vector2.Distance(center, mMouseBegin);
+		rateScale = Mathf.Clamp(rateScale, 0.5f, 1.5f);
 		// Angle in radians, signed by which side of the centre-to-start line the cursor is.
-		float num2 = PNMath.GetSide(mBoundingBoxInner.center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - mBoundingBoxInner.center, mMouseBegin - mBoundingBoxInner.center) * Mathf.PI / 180f;
-		num2 = Mathf.Clamp(num2, -30f * Mathf.PI / 180f, 30f * Mathf.PI / 180f);
+		float angle = PNMath.GetSide(center, mMouseBegin, mMouseNow) * Vector2.Angle(mMouseNow - center, mMouseBegin - center) * Mathf.PI / 180f;
+		angle = Mathf.Clamp(angle, -30f * Mathf.PI / 180f, 30f * Mathf.PI / 180f);
 		mProgress = 0f;
-		float num3 = 1f / (float)mGrid.mVertexCount;
+		float scale = 1f / mGrid.mVertexCount;
 		for (int i = mMinY; i <= mMaxY; i++)
 		{
 			for (int j = mMinX; j <= mMaxX; j++)
 			{
-				int num4 = mGrid.VertexIndex(j, i);
-				Vector2 vector2 = verticesBefore[num4];
-				int num5 = mSideMapData[num4];
-				if (num5 == 2)
+				int index = mGrid.VertexIndex(j, i);
+				Vector2 pointBegin = verticesBefore[index];
+				int side = mSideMapData[index];
+				if (side == 2)
 				{
 					continue;
 				}
-				float num6 = mWarpMapData[num4];
+				float fWarpValue = mWarpMapData[index];
 				if (mWarpType == 0)
 				{
-					vector2 += num6 * vector;
+					pointBegin += fWarpValue * nMouseMove;
 				}
 				if (mWarpType == 1)
 				{
 					// Blends scale by weight: weight 0 leaves the vertex, weight 1 applies the
 					// full factor.
-					vector2 = center + (vector2 - center) * ((num - 1f) * num6 + 1f);
+					pointBegin = center + (pointBegin - center) * ((rateScale - 1f) * fWarpValue + 1f);
 				}
 				if (mWarpType == 2)
 				{
-					vector2 = PNMath.Rotate(center, vector2, 0f - num2 * num6);
+					pointBegin = PNMath.Rotate(center, pointBegin, -angle * fWarpValue);
 				}
-				verticesCurrent[num4] = vector2;
-				mProgress += num3;
+				verticesCurrent[index] = pointBegin;
+				mProgress += scale;
 			}
 		}
 	}

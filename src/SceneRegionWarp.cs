@@ -84,15 +84,15 @@ public class SceneRegionWarp : MonoBehaviour
 	{
 		// Child names are looked up by exact string; renaming any object in the hierarchy makes
 		// Find return null and Start throws.
-		Transform transform = base.transform.Find("Window");
-		Transform transform2 = transform.Find("TitleBar");
-		Transform transform3 = transform.Find("Content");
-		Transform transform4 = transform3.Find("TopBar");
-		Transform transform5 = transform3.Find("BottomBar");
-		Transform transform6 = transform3.Find("View");
-		mObjectZoomBar = transform5.Find("ZoomBar").gameObject;
-		mRectTransformBottomBar = transform5.GetComponent<RectTransform>();
-		mImageView = transform6.GetComponent<FreeImageView>();
+		Transform transformWindow = transform.Find("Window");
+		Transform transformTitleBar = transformWindow.Find("TitleBar");
+		Transform transformContent = transformWindow.Find("Content");
+		Transform transformTopBar = transformContent.Find("TopBar");
+		Transform transformBottomBar = transformContent.Find("BottomBar");
+		Transform transformView = transformContent.Find("View");
+		mObjectZoomBar = transformBottomBar.Find("ZoomBar").gameObject;
+		mRectTransformBottomBar = transformBottomBar.GetComponent<RectTransform>();
+		mImageView = transformView.GetComponent<FreeImageView>();
 		// The image view forwards pointer events here; each handler checks mMode itself, so events
 		// in other modes are ignored.
 		mImageView.mOnBeginDrag = OnBeginDrag;
@@ -101,18 +101,18 @@ public class SceneRegionWarp : MonoBehaviour
 		mImageView.mOnPointerDown = OnPointerDown;
 		mSliderZoom = mObjectZoomBar.transform.Find("Slider").GetComponent<Slider>();
 		mTextZoom = mObjectZoomBar.transform.Find("Text").GetComponent<LanguageClient>();
-		mButtonClose = transform2.Find("ButtonClose").GetComponent<Button>();
-		mButtonReset = transform4.Find("ButtonReset").GetComponent<CustomButton>();
-		mButtonUndo = transform4.Find("ButtonUndo").GetComponent<CustomButton>();
-		mButtonRedo = transform4.Find("ButtonRedo").GetComponent<CustomButton>();
-		mButtonOk = transform4.Find("ButtonOk").GetComponent<CustomButton>();
-		mButtonWarpMove = transform4.Find("ButtonWarpMove").GetComponent<CustomButton>();
-		mButtonWarpRotate = transform4.Find("ButtonWarpRotate").GetComponent<CustomButton>();
-		mButtonWarpScale = transform4.Find("ButtonWarpScale").GetComponent<CustomButton>();
-		mButtonRegionSelectInner = transform4.Find("ButtonRegionInnerSelect").GetComponent<CustomButton>();
-		mButtonRegionSelectOuter = transform4.Find("ButtonRegionOuterSelect").GetComponent<CustomButton>();
-		mButtonView = transform4.Find("ButtonView").GetComponent<CustomButton>();
-		mButtonRegionEdit = transform4.Find("ButtonRegionEdit").GetComponent<CustomButton>();
+		mButtonClose = transformTitleBar.Find("ButtonClose").GetComponent<Button>();
+		mButtonReset = transformTopBar.Find("ButtonReset").GetComponent<CustomButton>();
+		mButtonUndo = transformTopBar.Find("ButtonUndo").GetComponent<CustomButton>();
+		mButtonRedo = transformTopBar.Find("ButtonRedo").GetComponent<CustomButton>();
+		mButtonOk = transformTopBar.Find("ButtonOk").GetComponent<CustomButton>();
+		mButtonWarpMove = transformTopBar.Find("ButtonWarpMove").GetComponent<CustomButton>();
+		mButtonWarpRotate = transformTopBar.Find("ButtonWarpRotate").GetComponent<CustomButton>();
+		mButtonWarpScale = transformTopBar.Find("ButtonWarpScale").GetComponent<CustomButton>();
+		mButtonRegionSelectInner = transformTopBar.Find("ButtonRegionInnerSelect").GetComponent<CustomButton>();
+		mButtonRegionSelectOuter = transformTopBar.Find("ButtonRegionOuterSelect").GetComponent<CustomButton>();
+		mButtonView = transformTopBar.Find("ButtonView").GetComponent<CustomButton>();
+		mButtonRegionEdit = transformTopBar.Find("ButtonRegionEdit").GetComponent<CustomButton>();
 		mButtonClose.onClick.AddListener(OnButtonCancelPressed);
 		mButtonReset.onClick.AddListener(OnButtonResetPressed);
 		mButtonUndo.onClick.AddListener(OnButtonUndoPressed);
@@ -156,7 +156,7 @@ public class SceneRegionWarp : MonoBehaviour
 		mMesh.MarkDynamic();
 		// Cloned so edits to mVerticesCurrent never alter the grid's rest positions, which Prepare
 		// reads.
-		mVerticesCurrent = (mGrid.mVertices.Clone() as Vector3[]);
+		mVerticesCurrent = mGrid.mVertices.Clone() as Vector3[];
 		mTextureOriginal = texture;
 		mRenderTextureDisplay = new RenderTexture(texture.width, texture.height, 0, RenderTextureFormat.ARGB32);
 		mRenderTextureDisplay.DiscardContents();
@@ -190,12 +190,12 @@ public class SceneRegionWarp : MonoBehaviour
 		// ReadPixels reads from the active render texture, so it must be set before the read and
 		// cleared after.
 		RenderTexture.active = mRenderTextureDisplay;
-		Texture2D texture2D = new Texture2D(mRenderTextureDisplay.width, mRenderTextureDisplay.height, TextureFormat.RGBA32, false);
-		texture2D.wrapMode = TextureWrapMode.Clamp;
-		texture2D.ReadPixels(new Rect(0f, 0f, mRenderTextureDisplay.width, mRenderTextureDisplay.height), 0, 0);
-		texture2D.Apply();
+		Texture2D texture = new Texture2D(mRenderTextureDisplay.width, mRenderTextureDisplay.height, TextureFormat.RGBA32, false);
+		texture.wrapMode = TextureWrapMode.Clamp;
+		texture.ReadPixels(new Rect(0f, 0f, mRenderTextureDisplay.width, mRenderTextureDisplay.height), 0, 0);
+		texture.Apply();
 		RenderTexture.active = null;
-		App.Instance().AddHistory(texture2D);
+		App.Instance().AddHistory(texture);
 		SceneManager.LoadScene("SceneMain");
 	}
 
@@ -320,10 +320,10 @@ public class SceneRegionWarp : MonoBehaviour
 		// Ratio of new to old scale, applied about the view centre. Example: scale 1 to 2 with
 		// centre (200,200) and image at (100,100) moves the image to (0,0), keeping the centre
 		// point fixed.
-		float num = value / imageScale;
-		Vector2 a = mImageView.mRectTransformView.rect.size * 0.5f;
+		float fChangeRate = value / imageScale;
+		Vector2 nCenter = mImageView.mRectTransformView.rect.size * 0.5f;
 		mImageView.SetImageScale(value);
-		mImageView.SetImagePosition(a - (a - imagePosition) * num);
+		mImageView.SetImagePosition(nCenter - (nCenter - imagePosition) * fChangeRate);
 		mImageView.UpateAdjust();
 	}
 
@@ -331,24 +331,22 @@ public class SceneRegionWarp : MonoBehaviour
 	{
 		if (mMode == Mode.RegionSelectOuter)
 		{
-			Vector2 pos = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			// Any curve pick invalidates the precomputed masks; Prepare runs again when a warp
 			// tool is next chosen.
 			mIsNeedRecalculateData = true;
-			CatmullRomSpline catmullRomSpline = SceneCurveEdit.CheakSelectCurve(pos);
-			mCurveOuter = catmullRomSpline;
-			SceneCurveEdit.SelectCurve(mImageView, catmullRomSpline, false);
+			mCurveOuter = SceneCurveEdit.CheakSelectCurve(nMousePosition);
+			SceneCurveEdit.SelectCurve(mImageView, mCurveOuter, false);
 			mThread.mCurveOuter = mCurveOuter;
 			mThread.mCurveInner = mCurveInner;
 			UpdateButtonStates();
 		}
 		if (mMode == Mode.RegionSelectInner)
 		{
-			Vector2 pos2 = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			mIsNeedRecalculateData = true;
-			CatmullRomSpline catmullRomSpline2 = SceneCurveEdit.CheakSelectCurve(pos2);
-			mCurveInner = catmullRomSpline2;
-			SceneCurveEdit.SelectCurve(mImageView, catmullRomSpline2, false);
+			mCurveInner = SceneCurveEdit.CheakSelectCurve(nMousePosition);
+			SceneCurveEdit.SelectCurve(mImageView, mCurveInner, false);
 			mThread.mCurveOuter = mCurveOuter;
 			mThread.mCurveInner = mCurveInner;
 			UpdateButtonStates();
@@ -359,12 +357,12 @@ public class SceneRegionWarp : MonoBehaviour
 	{
 		if (mMode == Mode.Move || mMode == Mode.Scale || mMode == Mode.Rotate)
 		{
-			Vector2 mouseBegin = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
-			mThread.mMouseBegin = mouseBegin;
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			mThread.mMouseBegin = nMousePosition;
 			// The drag always warps from the snapshot taken at drag start, so each OnDrag frame
 			// recomputes from scratch instead of compounding increments.
 			mVerticesBefore = mVerticesCurrent;
-			mVerticesCurrent = (mVerticesBefore.Clone() as Vector3[]);
+			mVerticesCurrent = mVerticesBefore.Clone() as Vector3[];
 		}
 	}
 
@@ -372,27 +370,27 @@ public class SceneRegionWarp : MonoBehaviour
 	{
 		if (mMode == Mode.Move)
 		{
-			Vector2 mouseNow = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			mThread.mWarpType = 0;
-			mThread.mMouseNow = mouseNow;
+			mThread.mMouseNow = nMousePosition;
 			mThread.Process(mVerticesBefore, mVerticesCurrent);
 			mMesh.vertices = mVerticesCurrent;
 			PNImageEffect.Blit(mTextureOriginal, mRenderTextureDisplay, mMesh, mMaterialGrid2D);
 		}
 		if (mMode == Mode.Scale)
 		{
-			Vector2 mouseNow2 = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			mThread.mWarpType = 1;
-			mThread.mMouseNow = mouseNow2;
+			mThread.mMouseNow = nMousePosition;
 			mThread.Process(mVerticesBefore, mVerticesCurrent);
 			mMesh.vertices = mVerticesCurrent;
 			PNImageEffect.Blit(mTextureOriginal, mRenderTextureDisplay, mMesh, mMaterialGrid2D);
 		}
 		if (mMode == Mode.Rotate)
 		{
-			Vector2 mouseNow3 = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+			Vector2 nMousePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			mThread.mWarpType = 2;
-			mThread.mMouseNow = mouseNow3;
+			mThread.mMouseNow = nMousePosition;
 			mThread.Process(mVerticesBefore, mVerticesCurrent);
 			mMesh.vertices = mVerticesCurrent;
 			PNImageEffect.Blit(mTextureOriginal, mRenderTextureDisplay, mMesh, mMaterialGrid2D);
@@ -418,59 +416,59 @@ public class SceneRegionWarp : MonoBehaviour
 		mButtonWarpScale.SetIsSelected(mMode == Mode.Scale);
 		mButtonView.SetIsSelected(mMode == Mode.View);
 		mImageView.mIsEnabledFreeView = (mMode == Mode.View);
-		bool flag = mMode == Mode.View;
-		if (mObjectZoomBar.activeSelf != flag)
+		bool enableZoomView = mMode == Mode.View;
+		if (mObjectZoomBar.activeSelf != enableZoomView)
 		{
-			mObjectZoomBar.SetActive(flag);
+			mObjectZoomBar.SetActive(enableZoomView);
 		}
 		// Top bar height 141 and bottom bar 54 in UI units; in curve-selection modes the bottom
 		// bar collapses to 0 and the view grows to fill it.
-		float num = 141f;
-		float num2 = 54f;
+		float fTopMargin = 141f;
+		float fBottomMargin = 54f;
 		if (mMode == Mode.RegionSelectInner || mMode == Mode.RegionSelectOuter)
 		{
-			num2 = 0f;
+			fBottomMargin = 0f;
 		}
-		mImageView.mRectTransformView.offsetMin = new Vector2(0f, num2);
-		mImageView.mRectTransformView.offsetMax = new Vector2(0f, 0f - num);
-		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, num2);
+		mImageView.mRectTransformView.offsetMin = new Vector2(0f, fBottomMargin);
+		mImageView.mRectTransformView.offsetMax = new Vector2(0f, -fTopMargin);
+		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, fBottomMargin);
 	}
 
 	private void UpdateButtonStates()
 	{
-		bool num = mHistoryList.CanRedo();
-		bool flag = mHistoryList.CanUndo();
-		bool flag2 = true;
-		bool flag3 = true;
-		if (mButtonUndo.interactable != flag)
+		bool nCanRedo = mHistoryList.CanRedo();
+		bool nCanUndo = mHistoryList.CanUndo();
+		bool nCanReset = true;
+		bool nCanOk = true;
+		if (mButtonUndo.interactable != nCanUndo)
 		{
-			mButtonUndo.interactable = flag;
+			mButtonUndo.interactable = nCanUndo;
 		}
-		if (mButtonRedo.interactable != num)
+		if (mButtonRedo.interactable != nCanRedo)
 		{
-			mButtonRedo.interactable = num;
+			mButtonRedo.interactable = nCanRedo;
 		}
-		if (mButtonReset.interactable != flag2)
+		if (mButtonReset.interactable != nCanReset)
 		{
-			mButtonReset.interactable = flag2;
+			mButtonReset.interactable = nCanReset;
 		}
-		if (mButtonOk.interactable != flag3)
+		if (mButtonOk.interactable != nCanOk)
 		{
-			mButtonOk.interactable = flag3;
+			mButtonOk.interactable = nCanOk;
 		}
 		// Warp tools need both curves, since Prepare builds masks from both.
-		bool flag4 = mCurveOuter != null && mCurveInner != null;
-		if (mButtonWarpMove.interactable != flag4)
+		bool nEnableMenuButton = mCurveOuter != null && mCurveInner != null;
+		if (mButtonWarpMove.interactable != nEnableMenuButton)
 		{
-			mButtonWarpMove.interactable = flag4;
+			mButtonWarpMove.interactable = nEnableMenuButton;
 		}
-		if (mButtonWarpScale.interactable != flag4)
+		if (mButtonWarpScale.interactable != nEnableMenuButton)
 		{
-			mButtonWarpScale.interactable = flag4;
+			mButtonWarpScale.interactable = nEnableMenuButton;
 		}
-		if (mButtonWarpRotate.interactable != flag4)
+		if (mButtonWarpRotate.interactable != nEnableMenuButton)
 		{
-			mButtonWarpRotate.interactable = flag4;
+			mButtonWarpRotate.interactable = nEnableMenuButton;
 		}
 	}
 }
