@@ -112,8 +112,7 @@ namespace UnityEngine
             if (obj.mDestroyed) return;
             if (obj is GameObject go)
             {
-                Transform t = go.transform;
-                t.SetParentKeepLayout(null);
+                go.transform.SetParentKeepLayout(null);
                 if (mRoots.Remove(go)) mSceneNames.Remove(go);
                 MarkDestroyed(go);
             }

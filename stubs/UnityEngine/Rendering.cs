@@ -247,7 +247,7 @@ namespace UnityEngine
         public Color Sample(string name, Vector2 uv)
         {
             Texture t = GetTexture(name);
-            return t == null ? new Color(0, 0, 0, 0) : t.Sample(uv);
+            return t == null ? Color.clear : t.Sample(uv);
         }
 
         public bool SetPass(int pass)

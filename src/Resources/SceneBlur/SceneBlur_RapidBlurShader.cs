@@ -21,7 +21,7 @@ public class SceneBlur_RapidBlurShader : Shader
         }
         float offset = m.GetFloat("uSamplerOffset");
         Vector2 step = pass == 1 ? new Vector2(0, texel.y * offset) : new Vector2(texel.x * offset, 0);
-        Color sum = new Color(0, 0, 0, 0);
+        Color sum = Color.clear;
         for (int k = -3; k <= 3; k++)
         {
             sum += m.Sample("uTexture", uv + step * k) * sWeights[k + 3];

@@ -20,7 +20,7 @@ public class SceneRotateShader : Shader
         Vector2 source = new Vector2(q.x / size.z + 0.5f, q.y / size.w + 0.5f);
         if (source.x < 0 || source.x > 1 || source.y < 0 || source.y > 1)
         {
-            return new Color(0, 0, 0, 0);
+            return Color.clear;
         }
         return m.Sample("_MainTex", source);
     }
