@@ -503,7 +503,7 @@ public class PNImageFilterFMMInpaint
 	void Inpaint(int y, int x)
 	{
 
-		double Ua = 0, Ug = 0, Ur = 0, Is = 0;
+		double Ub = 0, Ug = 0, Ur = 0, Is = 0;
 		int Xi_min, Xi_max;
 		int Yi_min, Yi_max;
 		
@@ -543,10 +543,10 @@ public class PNImageFilterFMMInpaint
 				
 				// The weight is the directional term times 1/r^2 times 1/(1+|ΔT|). At r = 1 with
 				// equal distances and a gradient term of 0.5, the weight is 0.5.
-				double Dst = Math.Abs((rx * mGtX[i0 + j0 * mWidth] + ry  * mGtY[i0 + j0 * mWidth]) / r);
-				double Dir = 1.0 / (rx * rx + ry * ry);
+				double Dir = Math.Abs((rx * mGtX[i0 + j0 * mWidth] + ry  * mGtY[i0 + j0 * mWidth]) / r);
+				double Dst = 1.0 / (rx * rx + ry * ry);
 				double Lev = 1 / (1 + Math.Abs(mT[i0 + j0 * mWidth] - mT[x + y * mWidth]));
-				double Wei = Dst * Dir * Lev;
+				double Wei = Dir * Dst * Lev;
 				
 				//化简后的结果，不变得无法梯度
 				double u0 = 0, v0 = 0, w0 = 0, u1 = 0, v1 = 0, w1 = 0;
@@ -563,7 +563,7 @@ public class PNImageFilterFMMInpaint
 					w1 = mGiY[i0 + j0 * mWidth, 2];
 				}
 				
-				Ua += Wei * (mColorsSrc[i0 + j0 * mWidth].b + (u0 * rx + u1 * ry));
+				Ub += Wei * (mColorsSrc[i0 + j0 * mWidth].b + (u0 * rx + u1 * ry));
 				Ug += Wei * (mColorsSrc[i0 + j0 * mWidth].g + (v0 * rx + v1 * ry));
 				Ur += Wei * (mColorsSrc[i0 + j0 * mWidth].r + (w0 * rx + w1 * ry));
 				Is += Wei;
@@ -573,7 +573,7 @@ public class PNImageFilterFMMInpaint
 		// its colour.
 		if(Is > 0)
 		{
-			mColorsSrc[x + y * mWidth] = new Color((float)(Ur / Is), (float)(Ug / Is), (float)(Ua / Is), 1f);
+			mColorsSrc[x + y * mWidth] = new Color((float)(Ur / Is), (float)(Ug / Is), (float)(Ub / Is), 1f);
 		}
 	}
 

@@ -45,7 +45,7 @@ public class RegionCircleWarpThread : PNThread
 
 		// A point far outside any curve serves as the reference side; pixels whose side matches it
 		// count as outer.
-		CurveMapData mapCenter = mCurveMap.GetMapData(-10000000, -10000000);
+		CurveMapData mapOrigin = mCurveMap.GetMapData(-10000000, -10000000);
 		for (int y = 0; y < mHeight; ++y)
 		{
 			for (int x = 0; x < mWidth; ++x)
@@ -66,7 +66,7 @@ public class RegionCircleWarpThread : PNThread
 					CurveMapData mapPixel = mCurveMap.GetMapData(x, y);
 					// A product >= 0 means same side as the reference, or on the curve (side 0),
 					// which is counted as outer.
-					if (mapCenter.mSide * mapPixel.mSide >= 0)
+					if (mapOrigin.mSide * mapPixel.mSide >= 0)
 					{
 						alphaOuter = 1.0f;
 						alphaInner = 0.0f;
@@ -99,7 +99,7 @@ public class RegionCircleWarpThread : PNThread
 	{
 		float incProgress = (progress / (mWidth * mHeight));
 
-		CurveMapData mapCenter = mCurveMap.GetMapData(-10000000, -10000000);
+		CurveMapData mapOrigin = mCurveMap.GetMapData(-10000000, -10000000);
 		for (int y = 0; y < mHeight; ++y)
 		{
 			for (int x = 0; x < mWidth; ++x)
@@ -111,7 +111,7 @@ public class RegionCircleWarpThread : PNThread
 				float alphaOuter = 0.0f;
 				float alphaInner = 0.0f;
 
-				if (mapCenter.mSide * mapPixel.mSide >= 0)
+				if (mapOrigin.mSide * mapPixel.mSide >= 0)
 				{
 					// Alpha ramps linearly with distance from the curve up to mFeather, then stays
 					// 1; with mFeather 10, distance 4 gives 0.4.

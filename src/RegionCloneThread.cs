@@ -62,7 +62,7 @@ public class RegionCloneThread : PNThread
 	public void FeatherTexture(float feather, float progressTotal, ref float progress)
 	{
 		// A far-away point is surely outside the curve, so its side marks "outside".
-		CurveMapData inData = mCurveMap.GetMapData(-10000000, -10000000);
+		CurveMapData dataOrigin = mCurveMap.GetMapData(-10000000, -10000000);
 
 		float progressInc = progressTotal / (mW * mH);
 
@@ -76,7 +76,7 @@ public class RegionCloneThread : PNThread
 				// Pixels on the opposite side from outside, or exactly on the curve, get alpha
 				// rising linearly with distance, reaching full at the feather width; all others
 				// become transparent.
-				if (inData.mSide * data.mSide <= 0)
+				if (dataOrigin.mSide * data.mSide <= 0)
 				{
 					ratio = (distance / feather) > 1 ? 1 : (distance / feather);
 				}

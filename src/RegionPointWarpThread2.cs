@@ -73,14 +73,14 @@ public class RegionPointWarpThread2 : PNThread
 
 				if (mBoundingBox.Contains(pointBegin))
 				{
-					CurveMapData curveDataMap = mCurveDataMap.GetMapData(
+					CurveMapData curveData = mCurveDataMap.GetMapData(
 						(int)pointBegin.x,
 						(int)pointBegin.y);
 
-					if (curveDataMapOrigin.mSide * curveDataMap.mSide < 0)
+					if (curveDataMapOrigin.mSide * curveData.mSide < 0)
 					{
 						float distOriginToMouseBegin = Vector2.Distance(pointBegin, mMouseBegin);
-						float distOriginToKeyPoint = Vector2.Distance(pointBegin, curveDataMap.mNearestPoint);
+						float distOriginToKeyPoint = Vector2.Distance(pointBegin, curveData.mNearestPoint);
 						// Weight is 1 at the mouse start and falls to 0 at the curve, then is
 						// squared for a smoother falloff.
 						float weight = 1 - (distOriginToMouseBegin * distOriginToMouseBegin) / ((distOriginToMouseBegin + distOriginToKeyPoint) * (distOriginToMouseBegin + distOriginToKeyPoint));
