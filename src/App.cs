@@ -50,8 +50,7 @@ public class App
 		{
 			// Editor-only: the history starts with a bundled test image, so scenes can run without
 			// the platform photo dialog.
-			Texture2D texture2d = Resources.Load<Texture2D>("Common/Textures/test");
-			AddHistory(texture2d);
+			AddHistory(Resources.Load<Texture2D>("Common/Textures/test"));
 		}
 	}
 

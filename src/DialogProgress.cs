@@ -29,7 +29,7 @@ public class DialogProgress : MonoBehaviour
 
         mDialogObject = transform.Find("Object").gameObject;
 
-        Transform window = mDialogObject.transform.Find("Window").transform;
+        Transform window = mDialogObject.transform.Find("Window");
         mObjectProgressBar = window.Find("ProgressBar").gameObject;
         mTextTitle = window.Find("Text").GetComponent<LanguageClient>();
         mTextProgress = mObjectProgressBar.transform.Find("Text").GetComponent<LanguageClient>();

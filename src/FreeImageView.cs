@@ -151,12 +151,12 @@ public class FreeImageView : UIBehaviour, IBeginDragHandler, IDragHandler, IEndD
   {
     Vector2 imagePivot = mRectTransformImage.pivot;
     Vector2 imageSize = mRectTransformImage.rect.size;
-    Vector2 scrollRectSize = mRectTransformView.rect.size;
+    Vector2 viewSize = mRectTransformView.rect.size;
     
     // The image may not shrink below half the view along its tighter axis; a zero size is treated
     // as scale 1.
-    float minScaleX = (imageSize.x <= 0.0f) ? 1.0f : (scrollRectSize.x * (0.5f) / imageSize.x);
-    float minScaleY = (imageSize.y <= 0.0f) ? 1.0f : (scrollRectSize.y * (0.5f) / imageSize.y);
+    float minScaleX = (imageSize.x <= 0.0f) ? 1.0f : (viewSize.x * (0.5f) / imageSize.x);
+    float minScaleY = (imageSize.y <= 0.0f) ? 1.0f : (viewSize.y * (0.5f) / imageSize.y);
     float scale = Mathf.Min(minScaleX, minScaleY);
 
     return scale;
