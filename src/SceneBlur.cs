@@ -87,9 +87,9 @@ public class SceneBlur : MonoBehaviour
     {
       // Both scales are compared as whole percentages so tiny float drift from pinch zoom does not
       // rewrite the slider every frame.
-      int p0 = Mathf.RoundToInt(mSliderZoom.value * 100.0f);
-      int p1 = Mathf.RoundToInt(mImageView.GetImageScale() * 100.0f);
-      if (p0 != p1)
+      int sliderScale = Mathf.RoundToInt(mSliderZoom.value * 100.0f);
+      int imageScale = Mathf.RoundToInt(mImageView.GetImageScale() * 100.0f);
+      if (sliderScale != imageScale)
       {
         mSliderZoom.value = mImageView.GetImageScale();
       }
@@ -204,26 +204,26 @@ public class SceneBlur : MonoBehaviour
   public void OnSliderZoomValueChanged(float value)
   {
     mTextZoom.SetStringFormatArgs((int)(value * 100.0f));
-    Vector2 p0 = mImageView.GetImagePosition();
-    float s0 = mImageView.GetImageScale();
+    Vector2 position = mImageView.GetImagePosition();
+    float oldScale = mImageView.GetImageScale();
     // Scale ratio used to keep the view centre fixed: a point at distance d from the centre moves
-    // to d times ds.
-    float ds = value / s0;
-    Vector2 p1 = mImageView.mRectTransformView.rect.size * 0.5f;
+    // to d times changeScale.
+    float changeScale = value / oldScale;
+    Vector2 center = mImageView.mRectTransformView.rect.size * 0.5f;
     mImageView.SetImageScale(value);
-    mImageView.SetImagePosition(p1 - (p1 - p0) * ds);
+    mImageView.SetImagePosition(center - (center - position) * changeScale);
     mImageView.UpateAdjust();
   }
   public void OnPointerDown(PointerEventData eventData)
   {
     if (mMode == Mode.Blur)
     {
-      Vector2 p0 = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+      Vector2 imagePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
       // Source and destination are the same texture; the blur reads it into temporaries before
       // writing back.
-      Blur(p0, mSliderRadius.value, mRenderTextureDisplay, mRenderTextureDisplay, mSliderBlur.value);
-      Vector2 p1 = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
-      ShowCircle(p1);
+      Blur(imagePosition, mSliderRadius.value, mRenderTextureDisplay, mRenderTextureDisplay, mSliderBlur.value);
+      Vector2 viewPosition = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
+      ShowCircle(viewPosition);
     }
   }
   public void OnPointerUp(PointerEventData eventData)
@@ -246,10 +246,10 @@ public class SceneBlur : MonoBehaviour
   {
     if (mMode == Mode.Blur)
     {
-      Vector2 p0 = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
-      Blur(p0, mSliderRadius.value, mRenderTextureDisplay, mRenderTextureDisplay, mSliderBlur.value);
-      Vector2 p1 = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
-      ShowCircle(p1);
+      Vector2 imagePosition = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
+      Blur(imagePosition, mSliderRadius.value, mRenderTextureDisplay, mRenderTextureDisplay, mSliderBlur.value);
+      Vector2 viewPosition = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
+      ShowCircle(viewPosition);
     }
   }
   private void OnToolModeChanged()
@@ -257,12 +257,12 @@ public class SceneBlur : MonoBehaviour
     mButtonBlur.SetIsSelected(mMode == Mode.Blur);
     mButtonView.SetIsSelected(mMode == Mode.View);
     mImageView.mIsEnabledFreeView = mMode == Mode.View;
-    bool showBluRBar = mMode == Mode.Blur;
+    bool showBlurBar = mMode == Mode.Blur;
     bool showRadiusBar = mMode == Mode.Blur;
     bool showZoomBar = mMode == Mode.View;
-    if (mSliderBlur.transform.parent.gameObject.activeSelf != showBluRBar)
+    if (mSliderBlur.transform.parent.gameObject.activeSelf != showBlurBar)
     {
-      mSliderBlur.transform.parent.gameObject.SetActive(showBluRBar);
+      mSliderBlur.transform.parent.gameObject.SetActive(showBlurBar);
     }
     if (mSliderRadius.transform.parent.gameObject.activeSelf != showRadiusBar)
     {
@@ -408,12 +408,12 @@ public class SceneBlur : MonoBehaviour
   {
     float textureMinSize = 8.0f;
     // The downscale factor is kept large enough that neither side drops below eight pixels.
-    float scaleMin = textureMinSize / textureSrc.width;
-    float scaleMin2 = textureMinSize / textureSrc.height;
-    float scaleMin3 = Mathf.Max(scaleMin, scaleMin2);
+    float scaleMinX = textureMinSize / textureSrc.width;
+    float scaleMinY = textureMinSize / textureSrc.height;
+    float scaleMin = Mathf.Max(scaleMinX, scaleMinY);
     // Stronger blur means a smaller intermediate, e.g. blur 0.7 on a 200 pixel patch gives 60
     // pixels.
-    float scale = Mathf.Max(1.0f - blurValue, scaleMin3);
+    float scale = Mathf.Max(1.0f - blurValue, scaleMin);
     int w = (int)(textureSrc.width * scale);
     int h = (int)(textureSrc.height * scale);
     RenderTexture textureFirst = RenderTexture.GetTemporary(w, h, 0, RenderTextureFormat.ARGB32);
@@ -426,12 +426,11 @@ public class SceneBlur : MonoBehaviour
     textureFirst.DiscardContents();
     Graphics.Blit(null, textureFirst, mMaterialBlur, 0);
     // Zero strength skips the passes entirely, leaving only the downscale and upscale copy.
-    int temp0 = blurValue <= 0 ? 0 : 2;
-    float temp1 = blurValue * 2;
-    mMaterialBlur.SetFloat("uSamplerOffset", temp1);
+    int iterationCount = blurValue <= 0 ? 0 : 2;
+    mMaterialBlur.SetFloat("uSamplerOffset", blurValue * 2);
     // Each iteration runs passes 1 and 2 of the blur material, ping-ponging between the two
     // temporaries.
-    for (int i = 0; i < temp0; i++)
+    for (int i = 0; i < iterationCount; i++)
     {
       mMaterialBlur.SetTexture("uTexture", textureFirst);
       textureSecond.DiscardContents();

@@ -224,12 +224,12 @@ public class SceneCircleCopy : MonoBehaviour {
 		var scalePre = mImageView.GetImageScale ();
 		// Ratio of the new zoom to the old zoom, used to keep the view centre fixed. For example,
 		// at centre 200, a position of 100 and zooming from 1 to 2 gives 200 - (200-100)*2 = 0.
-		var radio = value / scalePre;
+		var ratio = value / scalePre;
 
 		var posCenter = mImageView.mRectTransformView.rect.size * 0.5f;
 
 		mImageView.SetImageScale (value);
-		mImageView.SetImagePosition (posCenter - (posCenter - posCur) * radio);
+		mImageView.SetImagePosition (posCenter - (posCenter - posCur) * ratio);
 		mImageView.UpateAdjust ();
 	}
 
@@ -237,17 +237,17 @@ public class SceneCircleCopy : MonoBehaviour {
 
 		if (mMode == Mode.Copy) {
 
-			// Despite the name, this is the diameter in pixels: the copy buffer must hold the
-			// whole circle, so a radius of 40 gives an 80x80 texture.
-			int radius = Mathf.RoundToInt(mSliderRadius.value * 2);
+			// The diameter in pixels: the copy buffer must hold the whole circle, so a radius of 40
+			// gives an 80x80 texture.
+			int diameter = Mathf.RoundToInt(mSliderRadius.value * 2);
 			// The copy buffer is reused across presses and is only recreated, the old one let go,
 			// when the radius slider has changed its size.
 			if (mRenderTextureCopyFrom == null || 
-				mRenderTextureCopyFrom.width != radius || 
-				mRenderTextureCopyFrom.height != radius) {
+				mRenderTextureCopyFrom.width != diameter || 
+				mRenderTextureCopyFrom.height != diameter) {
 				if (mRenderTextureCopyFrom != null)
 					Destroy (mRenderTextureCopyFrom);
-				mRenderTextureCopyFrom = new RenderTexture( radius, radius, 
+				mRenderTextureCopyFrom = new RenderTexture( diameter, diameter, 
 					0, RenderTextureFormat.ARGB32);
 				mRenderTextureCopyFrom.filterMode = FilterMode.Bilinear;
 				mRenderTextureCopyFrom.wrapMode = TextureWrapMode.Clamp;
@@ -290,9 +290,9 @@ public class SceneCircleCopy : MonoBehaviour {
 			Graphics.Blit(null, mRenderTextureDisplay, mMaterialCopyTo);
 
 
-			var posCursorScreen = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
+			var posCursorView = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
 			
-			mUICircle.ShowCircle(posCursorScreen);
+			mUICircle.ShowCircle(posCursorView);
 		}
 		
 	}

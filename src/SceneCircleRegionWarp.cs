@@ -191,7 +191,7 @@ public class SceneCircleRegionWarp : MonoBehaviour {
 		mSliderRadius.minValue			= 5.0f;
 		// The brush radius ranges from 5 pixels to the longer image side and starts at a quarter
 		// of the shorter side; for example, a 800 by 600 image starts at 150.
-		mSliderRadius.maxValue			= (float)Mathf.Max(texture.width, texture.height);
+		mSliderRadius.maxValue			= Mathf.Max(texture.width, texture.height);
 		mSliderRadius.value				= Mathf.Min(texture.width, texture.height) * 0.25f;
 		
 		mSliderZoom.minValue			= mImageView.GetImageMinScale();
@@ -494,21 +494,21 @@ public class SceneCircleRegionWarp : MonoBehaviour {
 		mImageView.mIsEnabledFreeView	= mMode == Mode.View;
 		
 		// The feather bar and the setting bar are both shown only in Setting mode.
-		bool ZoomBarActived			= (mMode == Mode.View ? true : false);
-		bool RadiusBarActived		= (mMode == Mode.Move || mMode == Mode.Scale || mMode == Mode.Rotate ? true : false);
-		bool TopBarActived			= (mMode == Mode.Setting ? true : false);
+		bool isActiveZoomBar		= mMode == Mode.View;
+		bool isActiveRadiusBar		= mMode == Mode.Move || mMode == Mode.Scale || mMode == Mode.Rotate;
+		bool isActiveSettingBar		= mMode == Mode.Setting;
 		
-		if(mObjectZoomBar.activeSelf != ZoomBarActived) {
-			mObjectZoomBar.SetActive(ZoomBarActived);
+		if(mObjectZoomBar.activeSelf != isActiveZoomBar) {
+			mObjectZoomBar.SetActive(isActiveZoomBar);
 		}
-		if(mObjectRadiusBar.activeSelf != RadiusBarActived) {
-			mObjectRadiusBar.SetActive(RadiusBarActived);
+		if(mObjectRadiusBar.activeSelf != isActiveRadiusBar) {
+			mObjectRadiusBar.SetActive(isActiveRadiusBar);
 		}
-		if(mObjectFeatherBar.activeSelf != TopBarActived) {
-			mObjectFeatherBar.SetActive(TopBarActived);
+		if(mObjectFeatherBar.activeSelf != isActiveSettingBar) {
+			mObjectFeatherBar.SetActive(isActiveSettingBar);
 		}
-		if(mObjectSettingBar.activeSelf != TopBarActived) {
-			mObjectSettingBar.SetActive(TopBarActived);
+		if(mObjectSettingBar.activeSelf != isActiveSettingBar) {
+			mObjectSettingBar.SetActive(isActiveSettingBar);
 		}
 		
 		float topBarHeight			= 128.0f;

@@ -61,37 +61,37 @@ public class SceneCircleWarp : MonoBehaviour
 	
 	void Start () 
 	{
-		Transform mWindow = transform.Find("Window");
-		Transform mTitleBar = mWindow.Find("TitleBar");
-		Transform mContent = mWindow.Find("Content");
-		Transform mTopBar = mContent.Find("TopBar");
-		Transform mBottomBar = mContent.Find("BottomBar");
-		Transform mView = mContent.Find("View");
+		Transform window = transform.Find("Window");
+		Transform titleBar = window.Find("TitleBar");
+		Transform content = window.Find("Content");
+		Transform topBar = content.Find("TopBar");
+		Transform bottomBar = content.Find("BottomBar");
+		Transform view = content.Find("View");
 
-		mRectTransformBottomBar = mBottomBar.GetComponent<RectTransform>();
-		mObjectZoomBar = mBottomBar.Find("ZoomBar").gameObject;
-		mObjectRadiusBar = mBottomBar.Find("RadiusBar").gameObject;
+		mRectTransformBottomBar = bottomBar.GetComponent<RectTransform>();
+		mObjectZoomBar = bottomBar.Find("ZoomBar").gameObject;
+		mObjectRadiusBar = bottomBar.Find("RadiusBar").gameObject;
 
-		mImageView = mView.GetComponent<FreeImageView>();
+		mImageView = view.GetComponent<FreeImageView>();
 		mImageView.mOnPointerDown = OnPointerDown;
 		mImageView.mOnPointerUp = OnPointerUp;
 
-		mUICircle = mView.Find("Circle").GetComponent<UICircle>();
+		mUICircle = view.Find("Circle").GetComponent<UICircle>();
 
 		mSliderRadius = mObjectRadiusBar.transform.Find("Slider").GetComponent<Slider>();
 		mSliderZoom = mObjectZoomBar.transform.Find("Slider").GetComponent<Slider>();
 		mTextRadius = mObjectRadiusBar.transform.Find("Text").GetComponent<LanguageClient>();
 		mTextZoom = mObjectZoomBar.transform.Find("Text").GetComponent<LanguageClient>();
 
-		mButtonClose = mTitleBar.Find("ButtonClose").GetComponent<Button>();
-		mButtonReset = mTopBar.Find("ButtonReset").GetComponent<CustomButton>();
-		mButtonUndo = mTopBar.Find("ButtonUndo").GetComponent<CustomButton>();
-		mButtonRedo = mTopBar.Find("ButtonRedo").GetComponent<CustomButton>();
-		mButtonOk = mTopBar.Find("ButtonOk").GetComponent<CustomButton>();
-		mButtonWarpMove = mTopBar.Find("ButtonWarpMove").GetComponent<CustomButton>();
-		mButtonWarpScale = mTopBar.Find("ButtonWarpScale").GetComponent<CustomButton>();
-		mButtonWarpRotate = mTopBar.Find("ButtonWarpRotate").GetComponent<CustomButton>();
-		mButtonView = mTopBar.Find("ButtonView").GetComponent<CustomButton>();
+		mButtonClose = titleBar.Find("ButtonClose").GetComponent<Button>();
+		mButtonReset = topBar.Find("ButtonReset").GetComponent<CustomButton>();
+		mButtonUndo = topBar.Find("ButtonUndo").GetComponent<CustomButton>();
+		mButtonRedo = topBar.Find("ButtonRedo").GetComponent<CustomButton>();
+		mButtonOk = topBar.Find("ButtonOk").GetComponent<CustomButton>();
+		mButtonWarpMove = topBar.Find("ButtonWarpMove").GetComponent<CustomButton>();
+		mButtonWarpScale = topBar.Find("ButtonWarpScale").GetComponent<CustomButton>();
+		mButtonWarpRotate = topBar.Find("ButtonWarpRotate").GetComponent<CustomButton>();
+		mButtonView = topBar.Find("ButtonView").GetComponent<CustomButton>();
 
 		mButtonClose.onClick.AddListener(OnButtonCancelPressed);
 		mButtonReset.onClick.AddListener(OnButtonResetPressed);
@@ -163,7 +163,7 @@ public class SceneCircleWarp : MonoBehaviour
 		// array.
 		mVerticesCurrent = mGrid.mVertices.Clone() as Vector3[];
 
-		mTextureOriginal = texture as Texture2D;
+		mTextureOriginal = texture;
 		mRenderTextureDisplay = new RenderTexture(mTextureOriginal.width, mTextureOriginal.height, 0, RenderTextureFormat.ARGB32);
 		mRenderTextureDisplay.DiscardContents();
 		Graphics.Blit(mTextureOriginal, mRenderTextureDisplay);
@@ -375,13 +375,13 @@ public class SceneCircleWarp : MonoBehaviour
 			mObjectRadiusBar.SetActive(isRadiusActived);
 		}
 
-		float mTopBarHeight = 128.0f;
-		float mBottomBarHeight = 54.0f;
+		float topBarHeight = 128.0f;
+		float bottomBarHeight = 54.0f;
 
-		mImageView.mRectTransformView.offsetMin = new Vector2(0.0f, mBottomBarHeight);
-		mImageView.mRectTransformView.offsetMax = new Vector2(0.0f, -mTopBarHeight);
+		mImageView.mRectTransformView.offsetMin = new Vector2(0.0f, bottomBarHeight);
+		mImageView.mRectTransformView.offsetMax = new Vector2(0.0f, -topBarHeight);
 
-		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, mBottomBarHeight);
+		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bottomBarHeight);
 
 		// Switching tools ends any stroke in progress without adding it to history.
 		mIsWarpping = false;

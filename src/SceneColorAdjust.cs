@@ -29,18 +29,18 @@ public class SceneColorAdjust : MonoBehaviour
 	
 	void Start () 
 	{
-		Transform mWindow = transform.Find("Window");
-		Transform mTitleBar = mWindow.Find("TitleBar");
-		Transform mContent = mWindow.Find("Content");
-		Transform mTopBar = mContent.Find("TopBar");
-		Transform mBottomBar = mContent.Find("BottomBar");
-		Transform mView = mContent.Find("View");
+		Transform window = transform.Find("Window");
+		Transform titleBar = window.Find("TitleBar");
+		Transform content = window.Find("Content");
+		Transform topBar = content.Find("TopBar");
+		Transform bottomBar = content.Find("BottomBar");
+		Transform view = content.Find("View");
 		
-		mImageView = mView.GetComponent<FreeImageView>();
+		mImageView = view.GetComponent<FreeImageView>();
 
-		mSliderBrightness = mBottomBar.Find("BrightnessBar").Find("Slider").GetComponent<Slider>();
-		mSliderContrast = mBottomBar.Find("ContrastBar").Find("Slider").GetComponent<Slider>();
-		mSliderSaturation = mBottomBar.Find("SaturationBar").Find("Slider").GetComponent<Slider>();
+		mSliderBrightness = bottomBar.Find("BrightnessBar").Find("Slider").GetComponent<Slider>();
+		mSliderContrast = bottomBar.Find("ContrastBar").Find("Slider").GetComponent<Slider>();
+		mSliderSaturation = bottomBar.Find("SaturationBar").Find("Slider").GetComponent<Slider>();
 		// Each slider's neutral value is 1.0, meaning no change; brightness and saturation run 0
 		// to 2, contrast 0 to 3.
 		mSliderBrightness.minValue = 0;
@@ -49,13 +49,13 @@ public class SceneColorAdjust : MonoBehaviour
 		mSliderContrast.maxValue = 3;
 		mSliderSaturation.minValue = 0;
 		mSliderSaturation.maxValue = 2;
-		mTextBrightness = mBottomBar.Find("BrightnessBar").Find("Text").GetComponent<LanguageClient>();
-		mTextContrast = mBottomBar.Find("ContrastBar").Find("Text").GetComponent<LanguageClient>();
-		mTextSaturation = mBottomBar.Find("SaturationBar").Find("Text").GetComponent<LanguageClient>();
+		mTextBrightness = bottomBar.Find("BrightnessBar").Find("Text").GetComponent<LanguageClient>();
+		mTextContrast = bottomBar.Find("ContrastBar").Find("Text").GetComponent<LanguageClient>();
+		mTextSaturation = bottomBar.Find("SaturationBar").Find("Text").GetComponent<LanguageClient>();
 
-		mButtonClose = mTitleBar.Find("ButtonClose").GetComponent<Button>();
-		mButtonReset = mTopBar.Find("ButtonReset").GetComponent<CustomButton>();
-		mButtonOk = mTopBar.Find("ButtonOk").GetComponent<CustomButton>();
+		mButtonClose = titleBar.Find("ButtonClose").GetComponent<Button>();
+		mButtonReset = topBar.Find("ButtonReset").GetComponent<CustomButton>();
+		mButtonOk = topBar.Find("ButtonOk").GetComponent<CustomButton>();
 		
 		mButtonClose.onClick.AddListener(OnButtonCancelPressed);
 		mButtonReset.onClick.AddListener(OnButtonResetPressed);

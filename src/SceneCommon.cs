@@ -5,7 +5,6 @@ public class SceneCommon : MonoBehaviour
 	// Use this for initialization
 	private void Start()
 	{
-		RectTransform thisTransform =  transform.GetComponent<RectTransform>();
 		AdjustAdBannerUI();
 	}
 
@@ -17,7 +16,7 @@ public class SceneCommon : MonoBehaviour
 			float adBannerHeight = App.Instance().mAdBannerHeight;
 			// Converts screen pixels to canvas units, assuming a 480-wide reference. Example: on a
 			// 1080-wide screen, 150 px becomes about 66.7.
-			float scaleFactor = (float)(Screen.width) / 480.0f;
+			float scaleFactor = Screen.width / 480.0f;
 			adBannerHeight /= scaleFactor;
 			
 			// Requires a child named "Window"; if none is found this throws.

@@ -60,10 +60,10 @@ public class SceneMLSWarp : MonoBehaviour {
     /// 初始化界面和事件绑定
     /// </summary>
     void Start() {
-        Transform contentView = transform.Find("Window");
+        Transform windowTrans = transform.Find("Window");
 
-        Transform titlebarTrans = contentView.Find("TitleBar");
-        Transform contentTrans = contentView.Find("Content");
+        Transform titlebarTrans = windowTrans.Find("TitleBar");
+        Transform contentTrans = windowTrans.Find("Content");
         Transform topbarTrans = contentTrans.Find("TopBar");
         Transform bottombarTrans = contentTrans.Find("BottomBar");
         Transform viewTrans = contentTrans.Find("View");
