@@ -172,14 +172,14 @@ public class SceneCrop : MonoBehaviour
             Texture textureShown = mImageView.mImage.texture;
             // Crop offset as a fraction of the displayed image. Example: image rect x = 100, width
             // 400, crop x = 200 gives 0.25.
-            float rectPivotX = (mRectCrop.x - mRectImage.x) / mRectImage.width;
-            float rectPivotY = (mRectCrop.y - mRectImage.y) / mRectImage.height;
+            float cropOffsetX = (mRectCrop.x - mRectImage.x) / mRectImage.width;
+            float cropOffsetY = (mRectCrop.y - mRectImage.y) / mRectImage.height;
             // Crop size as a fraction of the source texture. Example: 960 of 1920 pixels gives
             // 0.5. This equals the crop width divided by the image rect width, up to rounding.
-            float rectMaxX = (float)(mCropTextureWidth) / (float)(textureShown.width);
-            float rectMaxY = (float)(mCropTextureHeight) / (float)(textureShown.height);
+            float cropSizeX = (float)(mCropTextureWidth) / (float)(textureShown.width);
+            float cropSizeY = (float)(mCropTextureHeight) / (float)(textureShown.height);
 
-            mMaterialCrop.SetVector ("uRectCrop", new Vector4 (rectPivotX, rectPivotY, rectMaxX, rectMaxY));
+            mMaterialCrop.SetVector ("uRectCrop", new Vector4 (cropOffsetX, cropOffsetY, cropSizeX, cropSizeY));
 
             RenderTexture rt = RenderTexture.GetTemporary (mCropTextureWidth, mCropTextureHeight, 0, RenderTextureFormat.ARGB32);
             // Clamp stops samples at the image border from wrapping in texels from the opposite

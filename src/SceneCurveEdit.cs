@@ -140,8 +140,7 @@ public class SceneCurveEdit : MonoBehaviour
 	void OnPointerDown(PointerEventData eventData)
 	{
 		// 获取鼠标在图片上的相对位置
-		Vector2 eventPos = (Vector2)Input.mousePosition;
-		Vector2 pos = mImageView.ScreenPositionToImagePosition(eventPos);
+		Vector2 pos = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 		if (mMode == Mode.New)
 		{
 			// 开始绘制曲线
@@ -211,12 +210,12 @@ public class SceneCurveEdit : MonoBehaviour
 		{
 			// Drags outside the view are ignored, so a node cannot be moved to a position outside
 			// the visible area.
-			if(!mImageView.IsScreenPositionInView((Vector2)Input.mousePosition))
+			if(!mImageView.IsScreenPositionInView(Input.mousePosition))
 			{
 				return;
 			}
 			//图片上的坐标
-			Vector2 point = mImageView.ScreenPositionToImagePosition((Vector2)Input.mousePosition);
+			Vector2 point = mImageView.ScreenPositionToImagePosition(Input.mousePosition);
 			//选中的曲线
 			if(mSelectedCurve != null)
 			{
@@ -391,7 +390,7 @@ public class SceneCurveEdit : MonoBehaviour
 	// ZoomBar
 	void OnSliderZoomValueChanged(float value)
 	{
-		mTextZoom.SetStringFormatArgs(new object[] { ((int)(value * 100)) });
+		mTextZoom.SetStringFormatArgs((int)(value * 100));
 		//view
 		Vector2 imagePosition = mImageView.GetImagePosition();
 		float imageScale = mImageView.GetImageScale();
@@ -419,14 +418,14 @@ public class SceneCurveEdit : MonoBehaviour
 		}
 		// The view keeps 64 units above for the top bar and, only in View mode, 54 below for the
 		// zoom bar.
-		float bottomHeight = 64;
+		float topBarHeight = 64;
 		float bottomBarHeight = 0;
 		if(mMode == Mode.View)
 		{
 			bottomBarHeight = 54;
 		}
 		mImageView.mRectTransformView.offsetMin = new Vector2(0,  bottomBarHeight);
-		mImageView.mRectTransformView.offsetMax = new Vector2(0, -bottomHeight);
+		mImageView.mRectTransformView.offsetMax = new Vector2(0, -topBarHeight);
 		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bottomBarHeight);
 	}
 	// 更新UI状态

@@ -204,7 +204,7 @@ public class SceneErase : MonoBehaviour
 
     public void OnSliderRadiusValueChanged(float value)
     {
-        mTextRadius.SetStringFormatArgs(new object[] { (int)value });
+        mTextRadius.SetStringFormatArgs((int)value);
         mUICircle.mRadius = value;
         // The circle is scaled with the image so it matches the brush footprint at the current
         // zoom.
@@ -216,7 +216,7 @@ public class SceneErase : MonoBehaviour
 
     public void OnSliderZoomValueChanged(float value)
     {
-        mTextZoom.SetStringFormatArgs(new object[] { (int)(value * 100.0f) });
+        mTextZoom.SetStringFormatArgs((int)(value * 100.0f));
         var oldPos = mImageView.GetImagePosition();
         var scale = mImageView.GetImageScale();
         // This is the ratio between the new and old scale. Scaling the offset from the view centre
@@ -315,11 +315,11 @@ public class SceneErase : MonoBehaviour
 
         // These are the top and bottom bar heights in UI units. The view is inset by them so the
         // image is not hidden under the bars.
-        float tbh = 64.0f;
-        float bbh = 54.0f;
-        mImageView.mRectTransformView.offsetMin = new Vector2(0.0f, bbh);
-        mImageView.mRectTransformView.offsetMax = new Vector2(0.0f, -tbh);
-        mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bbh);
+        float topBarHeight = 64.0f;
+        float bottomBarHeight = 54.0f;
+        mImageView.mRectTransformView.offsetMin = new Vector2(0.0f, bottomBarHeight);
+        mImageView.mRectTransformView.offsetMax = new Vector2(0.0f, -topBarHeight);
+        mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bottomBarHeight);
 
         // The brush preview is hidden whenever the tool changes. It reappears on the next press or
         // radius change.

@@ -107,7 +107,6 @@ public class SceneHandDrawn : MonoBehaviour
         mButtonOk = objectTopBar.Find("ButtonOk").GetComponent<CustomButton>();
         mButtonErase = objectTopBar.Find("ButtonErase").GetComponent<CustomButton>();
         mButtonHandDrawn = objectTopBar.Find("ButtonHandDrawn").GetComponent<CustomButton>();
-        mButtonErase = objectTopBar.Find("ButtonErase").GetComponent<CustomButton>();
         mButtonPalette = objectTopBar.Find("ButtonPalette").GetComponent<CustomButton>();
         mButtonPipette = objectTopBar.Find("ButtonPipette").GetComponent<CustomButton>();
         mButtonView = objectTopBar.Find("ButtonView").GetComponent<CustomButton>();
@@ -348,9 +347,9 @@ public class SceneHandDrawn : MonoBehaviour
         // Zooms about the view centre: a point at distance d from the centre ends at d * value /
         // oldScale, e.g. 2.0 to 4.0 doubles it.
         float scaleFactor = value / imageScale;
-        Vector2 viewSize = mImageView.mRectTransformView.rect.size * 0.5f;
+        Vector2 center = mImageView.mRectTransformView.rect.size * 0.5f;
         mImageView.SetImageScale(value);
-        mImageView.SetImagePosition(viewSize - (viewSize - imagePos) * scaleFactor);
+        mImageView.SetImagePosition(center - (center - imagePos) * scaleFactor);
         mImageView.UpateAdjust();
     }
 
@@ -501,7 +500,7 @@ public class SceneHandDrawn : MonoBehaviour
 
         mRenderTextureTemp.DiscardContents();
         // No source texture is given; the material reads both inputs set above.
-        Graphics.Blit((Texture)null, mRenderTextureTemp, mMaterialErase);
+        Graphics.Blit(null, mRenderTextureTemp, mMaterialErase);
 
         mRenderTextureDisplay.DiscardContents();
         Graphics.Blit(mRenderTextureTemp, mRenderTextureDisplay);

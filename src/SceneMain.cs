@@ -46,7 +46,7 @@ public class SceneMain : MonoBehaviour
 
         mObjectTopBar = tfTopBar.gameObject;
         mObjectMenuDialog = tfMenuDialog.gameObject;
-        mObjectMenuMask = tfMenuDialog.transform.Find("Window").Find("ToolsPanel").Find("ImageMask").gameObject;
+        mObjectMenuMask = tfMenuDialog.Find("Window").Find("ToolsPanel").Find("ImageMask").gameObject;
         mObjectMessageDialog = tfMessageDialog.gameObject;
         mDialogMessage = mObjectMessageDialog.GetComponent<DialogMessage>();
         mImageView = tfView.GetComponent<FreeImageView>();
@@ -82,9 +82,9 @@ public class SceneMain : MonoBehaviour
     {
           // Slider and view scale are compared at two decimals, e.g. 1.234 and 1.236 both give 123
           // and 124, so only a visible change re-syncs the slider from the view.
-          int zoomDiv100 = Mathf.RoundToInt(mSliderZoom.value * 100);
-          int imageScaleDiv100 = Mathf.RoundToInt(mImageView.GetImageScale() * 100);
-          if (zoomDiv100 != imageScaleDiv100)
+          int valueZoom = Mathf.RoundToInt(mSliderZoom.value * 100);
+          int valueView = Mathf.RoundToInt(mImageView.GetImageScale() * 100);
+          if (valueZoom != valueView)
           {
               // Setting the slider value fires OnSliderZoomValueChanged, which re-applies this
               // same scale around the view centre.
@@ -112,7 +112,7 @@ public class SceneMain : MonoBehaviour
     {
           // After a new texture the slider range is rebuilt from the view's minimum scale up to
           // 10.
-          mImageView.SetImageTexture(texture, 6 * 5);
+          mImageView.SetImageTexture(texture, 30);
           mSliderZoom.minValue = mImageView.GetImageMinScale();
           mSliderZoom.maxValue = 10;
           // A listener is added on every call; undo, redo and reset each call this again, so the
@@ -221,16 +221,16 @@ public class SceneMain : MonoBehaviour
           bool hasImage = App.Instance().mHistoryList.Current() != null;
           bool hasMask = !hasImage;
 
-          bool signalSave = hasImage;
-          bool signalClose = hasImage;
+          bool canSave = hasImage;
+          bool canClose = hasImage;
 
-          if (mButtonFileSave.interactable != signalSave)
+          if (mButtonFileSave.interactable != canSave)
           {
-              mButtonFileSave.interactable = signalSave;
+              mButtonFileSave.interactable = canSave;
           }
-          if (mButtonFileClose.interactable != signalClose)
+          if (mButtonFileClose.interactable != canClose)
           {
-              mButtonFileClose.interactable = signalClose;
+              mButtonFileClose.interactable = canClose;
           }
           
           mObjectMenuMask.SetActive(hasMask);          
@@ -244,14 +244,14 @@ public class SceneMain : MonoBehaviour
 
     void OnButtonResetPressed()
     {
-          string m1 = "SceneMainMessageResetS1";
-          string m2 = "SceneMainMessageResetS2";
-          string m3 = "SceneMainMessageResetS3";
-          string m4 = "SceneMainMessageResetS4";
+          string title = "SceneMainMessageResetS1";
+          string content = "SceneMainMessageResetS2";
+          string okButtonTitle = "SceneMainMessageResetS3";
+          string cancelButtonTitle = "SceneMainMessageResetS4";
         
           // Confirming reset replaces the texture with the history's reset result, then refreshes
           // the undo, redo and reset buttons.
-          DialogMessage.ButtonPressedCallback bc1 = () =>
+          DialogMessage.ButtonPressedCallback okButtonCallback = () =>
           {
               SetTexture(App.Instance().ResetHistory());
 
@@ -260,13 +260,13 @@ public class SceneMain : MonoBehaviour
           };
         
         
-          DialogMessage.ButtonPressedCallback bc2 = () =>
+          DialogMessage.ButtonPressedCallback cancelButtonCallback = () =>
           {
               mDialogMessage.Hide();
           };
         
           DialogMessage.MessageType type = DialogMessage.MessageType.Question;
-          mDialogMessage.Show(type, m1, m2, m3, m4, bc1, bc2);
+          mDialogMessage.Show(type, title, content, okButtonTitle, cancelButtonTitle, okButtonCallback, cancelButtonCallback);
     }
 
     void OnButtonUndoPressed()
@@ -298,21 +298,21 @@ public class SceneMain : MonoBehaviour
           // clearing.
           if (App.Instance().mHistoryList.Count() > 1)
           {
-              string m1 = "SceneMainMessageCloseS1";
-              string m2 = "SceneMainMessageCloseS2";
-              string m3 = "SceneMainMessageCloseS3";
-              string m4 = "SceneMainMessageCloseS4";
-              DialogMessage.ButtonPressedCallback bc1 = () =>
+              string title = "SceneMainMessageCloseS1";
+              string content = "SceneMainMessageCloseS2";
+              string okButtonTitle = "SceneMainMessageCloseS3";
+              string cancelButtonTitle = "SceneMainMessageCloseS4";
+              DialogMessage.ButtonPressedCallback okButtonCallback = () =>
               {
                   App.Instance().Clear();
                   SceneManager.LoadScene("SceneHome");
               };
-              DialogMessage.ButtonPressedCallback bc2 = () =>
+              DialogMessage.ButtonPressedCallback cancelButtonCallback = () =>
               {
                   mDialogMessage.Hide();
               };
               DialogMessage.MessageType type = DialogMessage.MessageType.Question;
-              mDialogMessage.Show(type, m1, m2, m3, m4, bc1, bc2);
+              mDialogMessage.Show(type, title, content, okButtonTitle, cancelButtonTitle, okButtonCallback, cancelButtonCallback);
           }
           else
           {
@@ -328,7 +328,7 @@ public class SceneMain : MonoBehaviour
     void OnSliderZoomValueChanged(float value)
     {
           // The label shows the percentage truncated, so 1.256 reads 125.
-          mTextZoom.SetStringFormatArgs(new object[] { (int)(value * 100) });
+          mTextZoom.SetStringFormatArgs((int)(value * 100));
 
           Vector2 position = mImageView.GetImagePosition();
           float scale = mImageView.GetImageScale();
@@ -344,23 +344,23 @@ public class SceneMain : MonoBehaviour
     /// </summary>
     void UpdateButtonStates()
     {
-          bool signalRedo = App.Instance().mHistoryList.CanRedo();
-          bool signalUndo = App.Instance().mHistoryList.CanUndo();
-          bool signalReset = App.Instance().mHistoryList.CanReset();
+          bool canRedo = App.Instance().mHistoryList.CanRedo();
+          bool canUndo = App.Instance().mHistoryList.CanUndo();
+          bool canReset = App.Instance().mHistoryList.CanReset();
 
-          if (mButtonUndo.interactable != signalUndo)
+          if (mButtonUndo.interactable != canUndo)
           {
-              mButtonUndo.interactable = signalUndo;
+              mButtonUndo.interactable = canUndo;
           }
 
-          if (mButtonRedo.interactable != signalRedo)
+          if (mButtonRedo.interactable != canRedo)
           {
-              mButtonRedo.interactable = signalRedo;
+              mButtonRedo.interactable = canRedo;
           }
 
-          if (mButtonReset.interactable != signalReset)
+          if (mButtonReset.interactable != canReset)
           {
-              mButtonReset.interactable = signalReset;
+              mButtonReset.interactable = canReset;
           }
     }
 }

@@ -256,7 +256,7 @@ public class SceneMLSWarp : MonoBehaviour {
 
     /// <summary>处理缩放滑块值变化事件</summary>
     public void OnSliderZoomValueChanged(float value) {
-        this.mTextZoom.SetStringFormatArgs(new object[]{(int)(value * 100)});
+        this.mTextZoom.SetStringFormatArgs((int)(value * 100));
 
         Vector2 imagePosition = this.mImageView.GetImagePosition();
         float imageScale = this.mImageView.GetImageScale();

@@ -235,7 +235,7 @@ public class SceneMosaic : MonoBehaviour
 
   private void OnSliderRadiusValueChanged(float value)
   {
-    mTextRadius.SetStringFormatArgs(new object[] { (int)value });
+    mTextRadius.SetStringFormatArgs((int)value);
     mUICircle.mRadius = value;
     mUICircle.mGraphicScale = mImageView.GetImageScale();
     // Shows the circle at the view center so the new radius is seen while dragging the slider.
@@ -245,7 +245,7 @@ public class SceneMosaic : MonoBehaviour
 
   private void OnSliderZoomValueChanged(float value)
   {
-    mTextZoom.SetStringFormatArgs(new object[]{(int)(value * 100)});
+    mTextZoom.SetStringFormatArgs((int)(value * 100));
 
     Vector2 position = mImageView.GetImagePosition();
     float scale = mImageView.GetImageScale();
@@ -262,7 +262,7 @@ public class SceneMosaic : MonoBehaviour
 
   private void OnSliderSizeValueChanged(float value)
   {
-    mTextSize.SetStringFormatArgs(new object[] { (int)value });
+    mTextSize.SetStringFormatArgs((int)value);
   }
 
   private void OnPointerDown(PointerEventData eventData)

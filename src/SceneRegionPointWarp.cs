@@ -377,7 +377,7 @@ public class SceneRegionPointWarp : MonoBehaviour
 
     public void OnSliderZoomValueChanged(float value)
     {
-        mTextZoom.SetStringFormatArgs(new object[] { (int)(value * 100) });
+        mTextZoom.SetStringFormatArgs((int)(value * 100));
 
         Vector2 nImagePosition = mImageView.GetImagePosition();
         float fCurrentScale = mImageView.GetImageScale();
