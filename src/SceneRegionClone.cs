@@ -124,7 +124,7 @@ public class SceneRegionClone : MonoBehaviour
 		mButtonClone = topBar.Find("ButtonClone").GetComponent<CustomButton>();
 		mButtonRegionSelect = topBar.Find("ButtonRegionSelect").GetComponent<CustomButton>();
 		mButtonView = topBar.Find("ButtonView").GetComponent<CustomButton>();
-		mButtonRegionEdit = topBar.transform.Find("ButtonRegionEdit").GetComponent<CustomButton>();
+		mButtonRegionEdit = topBar.Find("ButtonRegionEdit").GetComponent<CustomButton>();
 		mButtonClose.onClick.AddListener(OnButtonCancelPressed);
 		mButtonReset.onClick.AddListener(OnButtonResetPressed);
 		mButtonOk.onClick.AddListener(OnButtonOkPressed);

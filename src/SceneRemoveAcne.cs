@@ -47,15 +47,15 @@ public class SceneRemoveAcne : MonoBehaviour
 	{
 
 		Transform tfWindow = transform.Find("Window");
-		Transform tfTitleBar = tfWindow.transform.Find("TitleBar");
-		Transform tfContent = tfWindow.transform.Find("Content");
-		Transform tfTopBar = tfContent.transform.Find("TopBar");
-		Transform tfBottomBar = tfContent.transform.Find("BottomBar");
-		Transform tfView = tfContent.transform.Find("View");
-		Transform tfDialogProgress = tfWindow.transform.Find("DialogProgress");
+		Transform tfTitleBar = tfWindow.Find("TitleBar");
+		Transform tfContent = tfWindow.Find("Content");
+		Transform tfTopBar = tfContent.Find("TopBar");
+		Transform tfBottomBar = tfContent.Find("BottomBar");
+		Transform tfView = tfContent.Find("View");
+		Transform tfDialogProgress = tfWindow.Find("DialogProgress");
 		
-		mObjectZoomBar = tfBottomBar.transform.Find("ZoomBar").gameObject;
-		mObjectRadiusBar = tfBottomBar.transform.Find("RadiusBar").gameObject;
+		mObjectZoomBar = tfBottomBar.Find("ZoomBar").gameObject;
+		mObjectRadiusBar = tfBottomBar.Find("RadiusBar").gameObject;
 		
 		mRectTransformBottomBar = tfBottomBar.GetComponent<RectTransform>();
 		mDialogProgress = tfDialogProgress.GetComponent<DialogProgress>();
@@ -63,19 +63,19 @@ public class SceneRemoveAcne : MonoBehaviour
 		mImageView.mOnPointerDown = this.OnPointerDown;
 		mImageView.mOnPointerUp = this.OnPointerUp;
 		mImageView.mOnPointerClick = this.OnPointerClick;
-		mUICircle = tfView.transform.Find("Circle").GetComponent<UICircle>();
-		mSliderRadius = tfBottomBar.transform.Find("RadiusBar").Find("Slider").GetComponent<Slider>();
-		mSliderZoom = tfBottomBar.transform.Find("ZoomBar").Find("Slider").GetComponent<Slider>();
-		mTextRadius = tfBottomBar.transform.Find("RadiusBar").Find("Text").GetComponent<LanguageClient>();
-		mTextZoom = tfBottomBar.transform.Find("ZoomBar").Find("Text").GetComponent<LanguageClient>();
-		mButtonClose = tfTitleBar.transform.Find("ButtonClose").GetComponent<Button>();
+		mUICircle = tfView.Find("Circle").GetComponent<UICircle>();
+		mSliderRadius = tfBottomBar.Find("RadiusBar").Find("Slider").GetComponent<Slider>();
+		mSliderZoom = tfBottomBar.Find("ZoomBar").Find("Slider").GetComponent<Slider>();
+		mTextRadius = tfBottomBar.Find("RadiusBar").Find("Text").GetComponent<LanguageClient>();
+		mTextZoom = tfBottomBar.Find("ZoomBar").Find("Text").GetComponent<LanguageClient>();
+		mButtonClose = tfTitleBar.Find("ButtonClose").GetComponent<Button>();
 		
-		mButtonReset = tfTopBar.transform.Find("ButtonReset").GetComponent<CustomButton>();
-		mButtonUndo = tfTopBar.transform.Find("ButtonUndo").GetComponent<CustomButton>();
-		mButtonRedo = tfTopBar.transform.Find("ButtonRedo").GetComponent<CustomButton>();
-		mButtonOk = tfTopBar.transform.Find("ButtonOk").GetComponent<CustomButton>();
-		mButtonRemoveAcne = tfTopBar.transform.Find("ButtonRemoveAcne").GetComponent<CustomButton>();
-		mButtonView = tfTopBar.transform.Find("ButtonView").GetComponent<CustomButton>();
+		mButtonReset = tfTopBar.Find("ButtonReset").GetComponent<CustomButton>();
+		mButtonUndo = tfTopBar.Find("ButtonUndo").GetComponent<CustomButton>();
+		mButtonRedo = tfTopBar.Find("ButtonRedo").GetComponent<CustomButton>();
+		mButtonOk = tfTopBar.Find("ButtonOk").GetComponent<CustomButton>();
+		mButtonRemoveAcne = tfTopBar.Find("ButtonRemoveAcne").GetComponent<CustomButton>();
+		mButtonView = tfTopBar.Find("ButtonView").GetComponent<CustomButton>();
 		
 		mButtonClose.onClick.AddListener(OnButtonCancelPressed);
 		mButtonReset.onClick.AddListener(OnButtonResetPressed);
@@ -237,14 +237,14 @@ public class SceneRemoveAcne : MonoBehaviour
 	{
 		mTextZoom.SetStringFormatArgs((int)(value * 100));
 		
-		Vector2 oldCenterPosition = mImageView.GetImagePosition();
+		Vector2 oldImagePosition = mImageView.GetImagePosition();
 		float oldZoom = mImageView.GetImageScale();
 		// The zoom is centred on the view midpoint. Going from 1 to 2 doubles the offset between
 		// that midpoint and the image position.
 		float ratio = value / oldZoom;
 		Vector2 center = mImageView.mRectTransformView.rect.size * 0.5f;
 		mImageView.SetImageScale(value);
-		mImageView.SetImagePosition(center - (center - oldCenterPosition) * ratio);
+		mImageView.SetImagePosition(center - (center - oldImagePosition) * ratio);
 		mImageView.UpateAdjust();
 	}
 	
@@ -267,11 +267,11 @@ public class SceneRemoveAcne : MonoBehaviour
 			mObjectRadiusBar.SetActive(isRadiusBarEnabled);
 		}
 		
-		float offset = 64;
-		float delta = 54;
-		mImageView.mRectTransformView.offsetMin = new Vector2(0, delta);
-		mImageView.mRectTransformView.offsetMax = new Vector2(0, -offset);
-		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, delta);
+		float topHeight = 64;
+		float bottomHeight = 54;
+		mImageView.mRectTransformView.offsetMin = new Vector2(0, bottomHeight);
+		mImageView.mRectTransformView.offsetMax = new Vector2(0, -topHeight);
+		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bottomHeight);
 		mUICircle.HideCircle();
 	}
 	
@@ -279,27 +279,27 @@ public class SceneRemoveAcne : MonoBehaviour
 	private void UpdateButtonStates()
 	{
 
-		bool redo = mHistoryList.CanRedo();
-		bool undo = mHistoryList.CanUndo();
-		bool reset = mHistoryList.CanReset();
+		bool canRedo = mHistoryList.CanRedo();
+		bool canUndo = mHistoryList.CanUndo();
+		bool canReset = mHistoryList.CanReset();
 		// Ok is enabled only after at least one edit, because pointer 0 is the starting texture.
-		bool canOK = mHistoryList.GetCurrentPointer() > 0;
+		bool canOk = mHistoryList.GetCurrentPointer() > 0;
 		
-		if(mButtonUndo.interactable != undo)
+		if(mButtonUndo.interactable != canUndo)
 		{
-			mButtonUndo.interactable = undo;
+			mButtonUndo.interactable = canUndo;
 		}
-		if(mButtonRedo.interactable != redo)
+		if(mButtonRedo.interactable != canRedo)
 		{
-			mButtonRedo.interactable = redo;
+			mButtonRedo.interactable = canRedo;
 		}
-		if(mButtonReset.interactable != reset)
+		if(mButtonReset.interactable != canReset)
 		{
-			mButtonReset.interactable = reset;
+			mButtonReset.interactable = canReset;
 		}
-		if(mButtonOk.interactable != canOK)
+		if(mButtonOk.interactable != canOk)
 		{
-			mButtonOk.interactable = canOK;
+			mButtonOk.interactable = canOk;
 		}
 	}
 

@@ -171,11 +171,11 @@ public class SceneResize : MonoBehaviour
         int.TryParse(mInputFieldWidth.text, out width);
         int.TryParse(mInputFieldHeight.text, out height);
 
-        int offset = 10;
+        int border = 10;
 
         // The preview is fitted to the view with a 10 unit margin. It shows the typed proportions
         // while still drawing the original texture stretched.
-        Vector2 fitSize = FreeImageView.GetFitSize(new Vector2(width, height), mImageView.mRectTransformView.rect.size, offset);
+        Vector2 fitSize = FreeImageView.GetFitSize(new Vector2(width, height), mImageView.mRectTransformView.rect.size, border);
 
         mImageView.SetImageSize(fitSize);
         mImageView.SetImageScale(1.0f);

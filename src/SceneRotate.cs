@@ -82,10 +82,10 @@ public class SceneRotate : MonoBehaviour
     {
         // Passed to GetFitSize when a texture is loaded; the rotate and reset buttons use 5
         // instead, so the fitted size can differ before and after a reset.
-        int scaledRate = 30;
+        int border = 30;
 
         // 设置显示图片
-        mImageView.SetImageTexture(texture, scaledRate);
+        mImageView.SetImageTexture(texture, border);
 
         // 缓存相关的数据
         mTextureOriginal = texture;
@@ -100,7 +100,7 @@ public class SceneRotate : MonoBehaviour
         Vector2 sizeImage = FreeImageView.GetFitSize(
             mIsRotated90 ? new Vector2(mTextureOriginal.height, mTextureOriginal.width) : new Vector2(mTextureOriginal.width, mTextureOriginal.height),
             mImageView.mRectTransformView.rect.size,
-            scaledRate);
+            border);
         SetImageSize(sizeImage);
 
         // 设置新的纹理
@@ -249,13 +249,13 @@ public class SceneRotate : MonoBehaviour
         // 更新状态
         mIsRotated90 = !mIsRotated90;
 
-        int scaledRate = 5;
+        int border = 5;
 
         // 计算图像大小
         Vector2 sizeImage = FreeImageView.GetFitSize(
             mIsRotated90 ? new Vector2(mTextureOriginal.height, mTextureOriginal.width) : new Vector2(mTextureOriginal.width, mTextureOriginal.height),
             mImageView.mRectTransformView.rect.size,
-            scaledRate);
+            border);
 
         // 更改图像大小
         SetImageSize(sizeImage);
@@ -280,13 +280,13 @@ public class SceneRotate : MonoBehaviour
         // 更新状态
         mIsRotated90 = !mIsRotated90;
 
-        int scaledRate = 5;
+        int border = 5;
 
         // 计算图像大小
         Vector2 sizeImage = FreeImageView.GetFitSize(
             mIsRotated90 ? new Vector2(mTextureOriginal.height, mTextureOriginal.width) : new Vector2(mTextureOriginal.width, mTextureOriginal.height),
             mImageView.mRectTransformView.rect.size,
-            scaledRate);
+            border);
 
         // 更改图像大小
         SetImageSize(sizeImage);
@@ -309,13 +309,13 @@ public class SceneRotate : MonoBehaviour
         mIsRotated90 = false;
 
         // Uses scale 5 like the rotate buttons, not the 30 used when a texture is first set.
-        int scaledRate = 5;
+        int border = 5;
 
         // 计算图像大小
         Vector2 sizeImage = FreeImageView.GetFitSize(
             mIsRotated90 ? new Vector2(mTextureOriginal.height, mTextureOriginal.width) : new Vector2(mTextureOriginal.width, mTextureOriginal.height),
             mImageView.mRectTransformView.rect.size,
-            scaledRate);
+            border);
 
         // 更改图像大小
         SetImageSize(sizeImage);
@@ -339,13 +339,13 @@ public class SceneRotate : MonoBehaviour
     {
         if (mIsDragingHandle)
         {
-            Vector2 screenPosition = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
+            Vector2 viewPosition = mImageView.ScreenPositionToViewPosition(Input.mousePosition);
 
             Vector2 centerPosition = mImageView.mRectTransformView.rect.size * 0.5f;
             // Vector2.Angle is unsigned, between 0 and 180, so the side test supplies the
             // direction of the turn.
-            float angle = Vector2.Angle(screenPosition - centerPosition, mDragingPosition - centerPosition);
-            int side = PNMath.GetSide(centerPosition, mDragingPosition, screenPosition);
+            float angle = Vector2.Angle(viewPosition - centerPosition, mDragingPosition - centerPosition);
+            int side = PNMath.GetSide(centerPosition, mDragingPosition, viewPosition);
 
             float fRotation = mMaterialRotate.GetFloat("uRotation");
             fRotation += side * angle;
@@ -355,7 +355,7 @@ public class SceneRotate : MonoBehaviour
 
             // The reference point advances each event, so the rotation accumulates small steps
             // instead of recomputing from the drag start.
-            mDragingPosition = screenPosition;
+            mDragingPosition = viewPosition;
         }
     }
 

@@ -80,7 +80,7 @@ public class SceneSkin : MonoBehaviour
         Transform tempContent = tempWindow.Find("Content");
         Transform tempDialogProgress = tempWindow.Find("DialogProgress");
 
-        Transform tempToolBar = tempContent.Find("TopBar");
+        Transform tempTopBar = tempContent.Find("TopBar");
         Transform tempBottomBar = tempContent.Find("BottomBar");
         Transform tempView = tempContent.Find("View");
 
@@ -115,16 +115,16 @@ public class SceneSkin : MonoBehaviour
         mTextWhitening = mObjectWhiteningBar.transform.Find("Text").GetComponent<LanguageClient>();
 
         mButtonClose = tempTitleBar.Find("ButtonClose").GetComponent<Button>();
-        mButtonReset = tempToolBar.Find("ButtonReset").GetComponent<CustomButton>();
-        mButtonUndo = tempToolBar.Find("ButtonUndo").GetComponent<CustomButton>();
-        mButtonRedo = tempToolBar.Find("ButtonRedo").GetComponent<CustomButton>();
-        mButtonOk = tempToolBar.Find("ButtonOk").GetComponent<CustomButton>();
-        mButtonAddArea = tempToolBar.Find("ButtonAddArea").GetComponent<CustomButton>();
-        mButtonRemoveArea = tempToolBar.Find("ButtonRemoveArea").GetComponent<CustomButton>();
-        mButtonDermabrasion = tempToolBar.Find("ButtonDermabrasion").GetComponent<CustomButton>();
-        mButtonWhitening = tempToolBar.Find("ButtonWhitening").GetComponent<CustomButton>();
-        mButtonRun = tempToolBar.Find("ButtonRun").GetComponent<CustomButton>();
-        mButtonView = tempToolBar.Find("ButtonView").GetComponent<CustomButton>();
+        mButtonReset = tempTopBar.Find("ButtonReset").GetComponent<CustomButton>();
+        mButtonUndo = tempTopBar.Find("ButtonUndo").GetComponent<CustomButton>();
+        mButtonRedo = tempTopBar.Find("ButtonRedo").GetComponent<CustomButton>();
+        mButtonOk = tempTopBar.Find("ButtonOk").GetComponent<CustomButton>();
+        mButtonAddArea = tempTopBar.Find("ButtonAddArea").GetComponent<CustomButton>();
+        mButtonRemoveArea = tempTopBar.Find("ButtonRemoveArea").GetComponent<CustomButton>();
+        mButtonDermabrasion = tempTopBar.Find("ButtonDermabrasion").GetComponent<CustomButton>();
+        mButtonWhitening = tempTopBar.Find("ButtonWhitening").GetComponent<CustomButton>();
+        mButtonRun = tempTopBar.Find("ButtonRun").GetComponent<CustomButton>();
+        mButtonView = tempTopBar.Find("ButtonView").GetComponent<CustomButton>();
 
         mButtonClose.onClick.AddListener(OnButtonCancelPressed);
         mButtonReset.onClick.AddListener(OnButtonResetPressed);
@@ -155,10 +155,10 @@ public class SceneSkin : MonoBehaviour
         {
             // Comparing at two decimal places avoids writing the slider back every frame for tiny
             // scale differences, which would re-run the zoom handler.
-            int tempNumber = Mathf.RoundToInt(mSliderZoom.value * 100);
-            int tempNumberNew = Mathf.RoundToInt(mImageView.GetImageScale() * 100);
+            int tempSliderPercent = Mathf.RoundToInt(mSliderZoom.value * 100);
+            int tempImagePercent = Mathf.RoundToInt(mImageView.GetImageScale() * 100);
 
-            if (tempNumber != tempNumberNew)
+            if (tempSliderPercent != tempImagePercent)
             {
                 mSliderZoom.value = mImageView.GetImageScale();
             }
@@ -414,12 +414,12 @@ public class SceneSkin : MonoBehaviour
         float tempScaleCurrent = mImageView.GetImageScale();
         // Ratio of new scale to old, used to keep the view centre fixed while zooming.
         float tempScaleValue = value / tempScaleCurrent;
-        Vector2 tempSize = mImageView.mRectTransformView.rect.size * 0.5f;
+        Vector2 tempViewCenter = mImageView.mRectTransformView.rect.size * 0.5f;
 
         mImageView.SetImageScale(value);
         // Scales the image offset from the view centre. At scale ratio 2, a position 100 left of
         // centre moves to 200 left.
-        mImageView.SetImagePosition(tempSize - (tempSize - tempPositionCurrent) * tempScaleValue);
+        mImageView.SetImagePosition(tempViewCenter - (tempViewCenter - tempPositionCurrent) * tempScaleValue);
         mImageView.UpateAdjust();
     }
 
