@@ -118,9 +118,9 @@ public class SceneMLSWarp : MonoBehaviour {
 
     void Update() {
         if(this.mMode == Mode.View) {
-            int zoom1 = Mathf.RoundToInt(this.mSliderZoom.value * 100f);
-            int zoom2 = Mathf.RoundToInt(this.mImageView.GetImageScale() * 100f);
-            if(zoom1 != zoom2) {
+            int sliderZoom = Mathf.RoundToInt(this.mSliderZoom.value * 100f);
+            int imageZoom = Mathf.RoundToInt(this.mImageView.GetImageScale() * 100f);
+            if(sliderZoom != imageZoom) {
                 this.mSliderZoom.value = this.mImageView.GetImageScale();
             }
         }
@@ -168,13 +168,13 @@ public class SceneMLSWarp : MonoBehaviour {
         // ReadPixels reads from RenderTexture.active, so the display target must be active first;
         // it is reset to null afterwards so later rendering is not sent there.
         RenderTexture.active = this.mRenderTextureDisplay;
-        Texture2D texture2D = new Texture2D(this.mRenderTextureDisplay.width, this.mRenderTextureDisplay.height, TextureFormat.ARGB32, false);
-        texture2D.wrapMode = TextureWrapMode.Repeat;
-        texture2D.ReadPixels(new Rect(0, 0, this.mRenderTextureDisplay.width, this.mRenderTextureDisplay.height), 0, 0);
-        texture2D.Apply();
+        Texture2D texture = new Texture2D(this.mRenderTextureDisplay.width, this.mRenderTextureDisplay.height, TextureFormat.ARGB32, false);
+        texture.wrapMode = TextureWrapMode.Repeat;
+        texture.ReadPixels(new Rect(0, 0, this.mRenderTextureDisplay.width, this.mRenderTextureDisplay.height), 0, 0);
+        texture.Apply();
         RenderTexture.active = null;
 
-        App.Instance().AddHistory(texture2D);
+        App.Instance().AddHistory(texture);
         SceneManager.LoadScene("SceneMain");
     }
 
@@ -284,9 +284,9 @@ public class SceneMLSWarp : MonoBehaviour {
             int currIndex = -1;
 
             for(int i=0; i<this.mControlPointsBefore.Count; i++) {
-                float dist2 = Vector2.Distance(pos, this.mControlPointsBefore[i]);
-                if(dist2 < dist) {
-                    dist = dist2;
+                float distToPoint = Vector2.Distance(pos, this.mControlPointsBefore[i]);
+                if(distToPoint < dist) {
+                    dist = distToPoint;
                     currIndex = i;
                 }
             }
@@ -318,9 +318,9 @@ public class SceneMLSWarp : MonoBehaviour {
             int currIndex = -1;
 
             for(int i=0; i<this.mControlPointsBefore.Count; i++) {
-                float dist2 = Vector2.Distance(pos, this.mControlPointsBefore[i]);
-                if(dist2 < dist) {
-                    dist = dist2;
+                float distToPoint = Vector2.Distance(pos, this.mControlPointsBefore[i]);
+                if(distToPoint < dist) {
+                    dist = distToPoint;
                     currIndex = i;
                 }
             }
@@ -350,9 +350,9 @@ public class SceneMLSWarp : MonoBehaviour {
             // The hit test here uses the moved (After) positions, because those are the ones drawn
             // in Warp mode.
             for(int i=0; i<this.mControlPointsAfter.Count; i++) {
-                float dist2 = Vector2.Distance(pos, this.mControlPointsAfter[i]);
-                if(dist2 < dist) {
-                    dist = dist2;
+                float distToPoint = Vector2.Distance(pos, this.mControlPointsAfter[i]);
+                if(distToPoint < dist) {
+                    dist = distToPoint;
                     currIndex = i;
                 }
             }
@@ -406,10 +406,10 @@ public class SceneMLSWarp : MonoBehaviour {
     }
 
     /// <summary>保存当前状态到历史记录</summary>
-    private void Backup(List<Vector2> history) {
+    private void Backup(List<Vector2> controlPoints) {
         List<Vector2> list = new List<Vector2>();
-        for(int i=0; i<history.Count; i++) {
-            list.Add(history[i]);
+        for(int i=0; i<controlPoints.Count; i++) {
+            list.Add(controlPoints[i]);
         }
         this.mHistoryList.Add(list);
     }

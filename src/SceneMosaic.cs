@@ -47,24 +47,24 @@ public class SceneMosaic : MonoBehaviour
   private void Start()
   {
     Transform window = transform.Find("Window");
-    Transform title = window.Find("TitleBar");
+    Transform titleBar = window.Find("TitleBar");
     Transform content = window.Find("Content");
-    Transform viewBar = content.Find("TopBar");
-    Transform toolBar = content.Find("BottomBar");
-    Transform viewFrame = content.Find("View");
+    Transform topBar = content.Find("TopBar");
+    Transform bottomBar = content.Find("BottomBar");
+    Transform view = content.Find("View");
 
-    mObjectZoomBar = toolBar.Find("ZoomBar").gameObject;
-    mObjectRadiusBar = toolBar.Find("RadiusBar").gameObject;
-    mObjectSizeBar = toolBar.Find("SizeBar").gameObject;
+    mObjectZoomBar = bottomBar.Find("ZoomBar").gameObject;
+    mObjectRadiusBar = bottomBar.Find("RadiusBar").gameObject;
+    mObjectSizeBar = bottomBar.Find("SizeBar").gameObject;
 
-    mRectTransformBottomBar = toolBar.GetComponent<RectTransform>();
+    mRectTransformBottomBar = bottomBar.GetComponent<RectTransform>();
 
-    mImageView = viewFrame.GetComponent<FreeImageView>();
-    mImageView.mOnDrag = new FreeImageView.OnPointerEvent(OnDrag);
-    mImageView.mOnPointerDown = new FreeImageView.OnPointerEvent(OnPointerDown);
-    mImageView.mOnPointerUp = new FreeImageView.OnPointerEvent(OnPointerUp);
+    mImageView = view.GetComponent<FreeImageView>();
+    mImageView.mOnDrag = OnDrag;
+    mImageView.mOnPointerDown = OnPointerDown;
+    mImageView.mOnPointerUp = OnPointerUp;
 
-    mUICircle = viewFrame.Find("Circle").GetComponent<UICircle>();
+    mUICircle = view.Find("Circle").GetComponent<UICircle>();
 
     mSliderRadius = mObjectRadiusBar.transform.Find("Slider").GetComponent<Slider>();
     mSliderZoom = mObjectZoomBar.transform.Find("Slider").GetComponent<Slider>();
@@ -73,13 +73,13 @@ public class SceneMosaic : MonoBehaviour
     mTextRadius = mObjectRadiusBar.transform.Find("Text").GetComponent<LanguageClient>();
     mTextZoom = mObjectZoomBar.transform.Find("Text").GetComponent<LanguageClient>();
 
-    mButtonClose = title.Find("ButtonClose").GetComponent<Button>();
-    mButtonReset = viewBar.Find("ButtonReset").GetComponent<CustomButton>();
-    mButtonUndo = viewBar.Find("ButtonUndo").GetComponent<CustomButton>();
-    mButtonRedo = viewBar.Find("ButtonRedo").GetComponent<CustomButton>();
-    mButtonOk = viewBar.Find("ButtonOk").GetComponent<CustomButton>();
-    mButtonView = viewBar.Find("ButtonView").GetComponent<CustomButton>();
-    mButtonMosaic = viewBar.Find("ButtonMosaic").GetComponent<CustomButton>();
+    mButtonClose = titleBar.Find("ButtonClose").GetComponent<Button>();
+    mButtonReset = topBar.Find("ButtonReset").GetComponent<CustomButton>();
+    mButtonUndo = topBar.Find("ButtonUndo").GetComponent<CustomButton>();
+    mButtonRedo = topBar.Find("ButtonRedo").GetComponent<CustomButton>();
+    mButtonOk = topBar.Find("ButtonOk").GetComponent<CustomButton>();
+    mButtonView = topBar.Find("ButtonView").GetComponent<CustomButton>();
+    mButtonMosaic = topBar.Find("ButtonMosaic").GetComponent<CustomButton>();
 
     mButtonClose.onClick.AddListener(OnButtonCancelPressed);
     mButtonReset.onClick.AddListener(OnButtonResetPressed);

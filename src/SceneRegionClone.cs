@@ -91,13 +91,13 @@ public class SceneRegionClone : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		Transform canvas = transform.Find("Window");
-		Transform titleBar = canvas.Find("TitleBar");
-		Transform content = canvas.Find("Content");
+		Transform window = transform.Find("Window");
+		Transform titleBar = window.Find("TitleBar");
+		Transform content = window.Find("Content");
 		Transform topBar = content.Find("TopBar");
 		Transform bottomBar = content.Find("BottomBar");
 		Transform view = content.Find("View");
-		Transform progress = canvas.Find("DialogProgress");
+		Transform progress = window.Find("DialogProgress");
 
 		mObjectZoomBar = bottomBar.Find("ZoomBar").gameObject;
 		mObjectFeatherBar = bottomBar.Find("FeatherBar").gameObject;
@@ -283,7 +283,7 @@ public class SceneRegionClone : MonoBehaviour
 		// the ratio, e.g. scale 1 to 2 moves an image offset of 100 to 200.
 		float scaleRatio = value / scaleOld;
 
-		Vector3 center =(Vector3)(mImageView.mRectTransformView.rect.size * 0.5f); 
+		Vector3 center = mImageView.mRectTransformView.rect.size * 0.5f; 
 		mImageView.SetImageScale(value);
 		mImageView.SetImagePosition(center - (center - imagePosition) * scaleRatio);
 		mImageView.UpateAdjust();
@@ -457,13 +457,13 @@ public class SceneRegionClone : MonoBehaviour
 			mObjectFeatherBar.SetActive(isClone);
 		// The view always leaves room for the 64-unit top bar; the bottom bar collapses to zero in
 		// region select, where no slider is shown.
-		float bottomBarHeight = 64;
-		float viewBottomOffset = 54;
+		float topBarHeight = 64;
+		float bottomBarHeight = 54;
 		if (mMode == Mode.RegionSelect)
-			viewBottomOffset = 0;
-		mImageView.mRectTransformView.offsetMin = new Vector2(0, viewBottomOffset);
-		mImageView.mRectTransformView.offsetMax = new Vector2(0, -bottomBarHeight);
-		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, viewBottomOffset);
+			bottomBarHeight = 0;
+		mImageView.mRectTransformView.offsetMin = new Vector2(0, bottomBarHeight);
+		mImageView.mRectTransformView.offsetMax = new Vector2(0, -topBarHeight);
+		mRectTransformBottomBar.sizeDelta = new Vector2(mRectTransformBottomBar.sizeDelta.x, bottomBarHeight);
 		mRectTransformHandleScale.gameObject.SetActive(isEdit);
 		mRectTransformHandleRotate.gameObject.SetActive(isEdit);
 		mRectTransformHandleScaleAll.gameObject.SetActive(isEdit);
